@@ -1,0 +1,8 @@
+/// <summary>
+/// Mine and Surface are the only two area modes.
+/// </summary>
+public enum AreaMode
+{
+    Mine,
+    Surface
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// Values are implicit, so their order fixes the stored numbers.
+/// </summary>
+public enum BuildingCategory
+{
+    Workstations,
+    Decor,
+    Comfort
+}

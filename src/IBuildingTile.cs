@@ -1,0 +1,7 @@
+public interface IBuildingTile
+{
+    /// <summary>
+    /// Reports the BuildingType of a building tile.
+    /// </summary>
+    BuildingType Type { get; }
+}

@@ -1,0 +1,10 @@
+/// <summary>
+/// Implicit values; reordering changes stored numbers.
+/// </summary>
+public enum ItemType
+{
+    Materials,
+    Parts,
+    FinishedProducts,
+    Equipment,
+}
