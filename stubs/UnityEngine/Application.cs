@@ -14,7 +14,7 @@ namespace UnityEngine
         /// <summary>The host sets this folder; by default a folder under the user's local data.</summary>
         public static string persistentDataPath
         {
-            get => s_PersistentDataPath ??= Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "HeartOfTheForge");
+            get => s_PersistentDataPath ??= Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "forge-game");
             set => s_PersistentDataPath = value;
         }
 

@@ -77,6 +77,8 @@ namespace StandIn
             Coroutines.Clear();
             SceneManager.ClearPending();
             Errors.Clear();
+            Output = null;
+            Resources.Clear();
             QuitRequested = false;
             s_FixedAccumulator = 0f;
             Time.ResetClock();
