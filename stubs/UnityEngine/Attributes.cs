@@ -122,7 +122,8 @@ namespace UnityEngine
     public enum RuntimeInitializeLoadType
     {
         AfterSceneLoad = 0,
-        BeforeSceneLoad = 1
+        BeforeSceneLoad = 1,
+        SubsystemRegistration = 4
     }
 
     [AttributeUsage(AttributeTargets.Method)]

@@ -43,6 +43,7 @@ namespace StandIn
         public static void Boot(Assembly gameAssembly, string firstScene)
         {
             SceneData.Active = new SceneData(firstScene);
+            RunInitializers(gameAssembly, RuntimeInitializeLoadType.SubsystemRegistration);
             RunInitializers(gameAssembly, RuntimeInitializeLoadType.BeforeSceneLoad);
             SceneManager.LoadSceneNow(firstScene, LoadSceneMode.Single, SceneData.Active);
             RunInitializers(gameAssembly, RuntimeInitializeLoadType.AfterSceneLoad);
