@@ -37,7 +37,8 @@ namespace StandIn
                 {
                     if (f.IsNotSerialized || f.IsInitOnly || typeof(Delegate).IsAssignableFrom(f.FieldType) || typeof(UnityEventBase).IsAssignableFrom(f.FieldType))
                         continue;
-                    if (stub || ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && IsSerializableType(f.FieldType)))
+                    if (stub || f.IsDefined(typeof(Sirenix.Serialization.OdinSerializeAttribute))
+                        || ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && IsSerializableType(f.FieldType)))
                         list.Add(f);
                 }
             }
@@ -76,6 +77,15 @@ namespace StandIn
                     return remap(unityObject);
                 case string _:
                     return value;
+                case Array grid when grid.Rank == 2:
+                {
+                    // A 2D array, which only Odin serializes ([OdinSerialize]).
+                    var copy = Array.CreateInstance(grid.GetType().GetElementType(), grid.GetLength(0), grid.GetLength(1));
+                    for (int x = 0; x < grid.GetLength(0); x++)
+                        for (int y = 0; y < grid.GetLength(1); y++)
+                            copy.SetValue(CloneValue(grid.GetValue(x, y), remap), x, y);
+                    return copy;
+                }
                 case Array array:
                 {
                     var copy = Array.CreateInstance(array.GetType().GetElementType(), array.Length);
@@ -215,6 +225,18 @@ namespace StandIn
                 return json.ValueKind == JsonValueKind.String ? Enum.Parse(type, json.GetString()) : Enum.ToObject(type, json.GetInt32());
             if (type.IsPrimitive)
                 return Convert.ChangeType(json.GetDouble(), type, CultureInfo.InvariantCulture);
+            if (type.IsArray && type.GetArrayRank() == 2)
+            {
+                // A 2D array ([OdinSerialize]) as an array of columns: json[x][y].
+                Type cellType = type.GetElementType();
+                JsonElement[] columns = json.EnumerateArray().ToArray();
+                int height = columns.Length == 0 ? 0 : columns[0].GetArrayLength();
+                Array grid = Array.CreateInstance(cellType, columns.Length, height);
+                for (int x = 0; x < columns.Length; x++)
+                    for (int y = 0; y < height; y++)
+                        grid.SetValue(ReadValue(columns[x][y], cellType), x, y);
+                return grid;
+            }
             if (type.IsArray)
             {
                 Type elementType = type.GetElementType();
