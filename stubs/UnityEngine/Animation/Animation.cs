@@ -48,7 +48,7 @@ namespace UnityEngine
         public void AddClip(AnimationClip clip, string newName)
         {
             if (clip == null)
-                throw new NullReferenceException("AddClip: clip is null");
+                throw new ArgumentNullException(nameof(clip));
             _clips.RemoveAll(s => s.name == newName);
             _clips.Add(new ClipSlot { name = newName, clip = clip });
             States.RemoveAll(s => s.name == newName);
