@@ -134,7 +134,7 @@ namespace UnityEngine
                 Stop();
                 return;
             }
-            _position += Time.deltaTime * Math.Abs(_pitch);
+            _position += Time.unscaledDeltaTime * Math.Abs(_pitch);
             if (_position < _clip.length)
                 return;
             if (_loop && _clip.length > 0f)
