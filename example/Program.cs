@@ -61,7 +61,6 @@ namespace Example
         public Host()
         {
             Engine.Reset();
-            InputHost.Reset();
             Engine.Output += Print;
             Scenes.Register();
         }

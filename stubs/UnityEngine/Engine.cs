@@ -78,6 +78,7 @@ namespace StandIn
             Coroutines.Clear();
             SceneManager.ClearPending();
             Errors.Clear();
+            InputHost.Reset();
             Output = null;
             Resources.Clear();
             QuitRequested = false;
