@@ -6,7 +6,7 @@ using StandIn;
 
 namespace UnityEngine
 {
-    public class Collider2D : Behaviour
+    public abstract class Collider2D : Behaviour
     {
         private bool m_IsTrigger;
         private Vector2 m_Offset;

@@ -92,8 +92,6 @@ namespace StandIn
             bounds.SetMinMax(new Vector3(MinX, MinY, z), new Vector3(MaxX, MaxY, z));
             return bounds;
         }
-
-        public override string ToString() => $"[{MinX}, {MinY} .. {MaxX}, {MaxY}]";
     }
 
     /// <summary>The result of sweeping one box against another.</summary>

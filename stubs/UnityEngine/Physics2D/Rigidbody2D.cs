@@ -99,8 +99,6 @@ namespace UnityEngine
         {
         }
 
-        internal bool IsDynamic => m_BodyType == RigidbodyType2D.Dynamic;
-
         private void OnEnable()
         {
             PhysicsWorld.Register(this);
