@@ -94,7 +94,9 @@ namespace Example
                     Frames(Seconds(words, words.Length - 1), words.Skip(1).Take(words.Length - 2).ToArray());
                     break;
                 default:
+                    // A released frame after the press, so the same key on the next line is a new press.
                     Frames(1, words);
+                    Frames(1, Array.Empty<string>());
                     break;
             }
         }

@@ -50,7 +50,7 @@ namespace Example
             GameObject go = Ui(name, parent, position);
             go.AddComponent<Image>();
             var button = go.AddComponent<Button>();
-            Text(go.transform, "Label", label);
+            Text(go.transform, name + "Label", label);
             return button;
         }
 

@@ -33,11 +33,13 @@ namespace UnityEngine.UI
                 onValueChanged.Invoke(value);
         }
 
-        /// <summary>Flips the toggle when it is active and interactable.</summary>
+        /// <summary>Flips the toggle when it is active and interactable; the player sees its new mark.</summary>
         internal override void OnSubmit()
         {
-            if (isActiveAndEnabled && IsInteractable())
-                isOn = !isOn;
+            if (!isActiveAndEnabled || !IsInteractable())
+                return;
+            isOn = !isOn;
+            StandIn.Engine.Print($"[toggle] {name}: {(isOn ? "on" : "off")}");
         }
     }
 }
