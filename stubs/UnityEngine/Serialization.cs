@@ -35,7 +35,7 @@ namespace StandIn
                 bool stub = t.Assembly == s_StubAssembly;
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (f.IsNotSerialized || f.IsInitOnly || typeof(Delegate).IsAssignableFrom(f.FieldType) || typeof(UnityEventBase).IsAssignableFrom(f.FieldType))
+                    if ((f.Attributes & FieldAttributes.NotSerialized) != 0 || f.IsInitOnly || typeof(Delegate).IsAssignableFrom(f.FieldType) || typeof(UnityEventBase).IsAssignableFrom(f.FieldType))
                         continue;
                     if (stub || f.IsDefined(typeof(Sirenix.Serialization.OdinSerializeAttribute))
                         || ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && IsSerializableType(f.FieldType)))

@@ -39,6 +39,7 @@ namespace UnityEngine
             time += s_DeltaTime;
         }
 
+        /// <summary>A new run's clock; frameCount keeps counting, so no frame number repeats.</summary>
         internal static void ResetClock()
         {
             time = 0f;
@@ -46,7 +47,6 @@ namespace UnityEngine
             unscaledDeltaTime = 0f;
             s_DeltaTime = 0f;
             s_TimeScale = 1f;
-            frameCount = 0;
         }
     }
 }
