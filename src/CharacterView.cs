@@ -411,7 +411,7 @@ public class CharacterView : MonoBehaviour
 
         if (Mathf.Abs(moveDirection) > 0.01f)
         {
-            var locomotion = areaMode == AreaMode.OreQuarry && isRunning
+            var locomotion = areaMode == AreaMode.Mine && isRunning
                 ? "run"
                 : "walk";
             var entry = PlayAnimation(GetAreaPrefix() + locomotion, true, force);
@@ -424,7 +424,7 @@ public class CharacterView : MonoBehaviour
             return;
         }
 
-        if (areaMode == AreaMode.OreQuarry && Mathf.Abs(miningDirection.y) > 0.01f)
+        if (areaMode == AreaMode.Mine && Mathf.Abs(miningDirection.y) > 0.01f)
         {
             var lookDirection = miningDirection.y > 0f ? "look_up" : "look_down";
             PlayAnimation($"Mine_{lookDirection}", true, force);
@@ -759,7 +759,7 @@ public class CharacterView : MonoBehaviour
 
     private string GetAreaPrefix()
     {
-        return areaMode == AreaMode.OreQuarry ? "Mine_" : "Forge_";
+        return areaMode == AreaMode.Mine ? "Mine_" : "Forge_";
     }
 
     private static AreaMode GetAreaMode()

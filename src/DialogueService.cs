@@ -86,7 +86,7 @@ public class DialogueService : Singleton<DialogueService>
         // already blocked cutscene leaves input blocked afterwards.
         bool inputWasBlocked = playerInput != null && playerInput.IsInputBlocked;
         if (playerInput != null)
-            playerInput.SetBlockInput(true, clearQueuedInput: true);
+            playerInput.SetBlockInput(true, stopCharacter: true);
 
         dismissRequested = false;
         dialogueSourceText = text ?? string.Empty;
@@ -210,7 +210,7 @@ public class DialogueService : Singleton<DialogueService>
                     suppressDialogueUntil = Time.unscaledTime + 0.15f;
 
                 if (playerInput != null)
-                    playerInput.SetBlockInput(inputWasBlocked, clearQueuedInput: true);
+                    playerInput.SetBlockInput(inputWasBlocked, stopCharacter: true);
             }
         }
     }

@@ -1,7 +1,5 @@
 using UnityEngine;
 
-public enum ItemType { Cheese, Bread }
-
 [CreateAssetMenu(fileName = "Item", menuName = "Items/Item")]
 public class Item : ScriptableObject
 {

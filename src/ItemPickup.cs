@@ -1,5 +1,4 @@
 using UnityEngine;
-using Inventory = Core.Foundation.SingletonMono<GamePlay.Inventory.Inventory>;
 using GamePlay.Interaction;
 
 /// <summary>

@@ -79,7 +79,7 @@ public sealed class MineRescueUI : MonoBehaviour
     public void TryOpenConfirmation()
     {
         // The confirmation is only offered in the mine and never during a running rescue.
-        if (rescueInProgress || SingletonMono<GameModeController>.I.Area.State != GameAreaType.Mine)
+        if (rescueInProgress || SingletonMono<GameModeController>.I.Area.State != AreaMode.Mine)
         {
             return;
         }
@@ -163,7 +163,7 @@ public sealed class MineRescueUI : MonoBehaviour
             RestoreInputState();
 
             // The SOS button reappears only if the player is still in the mine after the rescue.
-            if (UIFade.I != null && SingletonMono<GameModeController>.I != null && SingletonMono<GameModeController>.I.Area.State == GameAreaType.Mine)
+            if (UIFade.I != null && SingletonMono<GameModeController>.I != null && SingletonMono<GameModeController>.I.Area.State == AreaMode.Mine)
             {
                 await UIFade.I.FadeFromBlack(fadeDuration);
                 sosButtonRoot.SetActive(true);

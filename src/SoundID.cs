@@ -17,6 +17,9 @@ public enum SoundID
     PickaxeHitOre   = 203,
     BlockBreak      = 204,
     Invulnerable    = 205,
+    PickaxeDirectHit       = 206,
+    PickaxeSideHit         = 207,
+    PickaxeInvulnerableHit = 208,
 
     // ——— Инвентарь ———
     ItemPickup      = 300,

@@ -273,7 +273,7 @@ namespace GamePlay
         {
             return GameModeController.I != null
                    && GameModeController.I.Area != null
-                   && GameModeController.I.Area.State == AreaMode.Mining
+                   && GameModeController.I.Area.State == AreaMode.Mine
                    && Mathf.Abs(moveDirection) >= runInputThreshold;
         }
 
