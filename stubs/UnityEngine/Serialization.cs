@@ -199,12 +199,12 @@ namespace StandIn
             {
                 if (property.Name == "$type")
                     continue;
-                if (property.Name == "name" && target is Object named)
+                FieldInfo field = fields.FirstOrDefault(f => f.Name == property.Name);
+                if (field == null && property.Name == "name" && target is Object named)
                 {
                     named.name = property.Value.GetString();
                     continue;
                 }
-                FieldInfo field = fields.FirstOrDefault(f => f.Name == property.Name);
                 if (field == null)
                     throw new InvalidDataException($"{target.GetType().Name} has no serialized field '{property.Name}'");
                 field.SetValue(target, ReadValue(property.Value, field.FieldType));
