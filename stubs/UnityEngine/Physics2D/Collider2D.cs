@@ -11,6 +11,7 @@ namespace UnityEngine
         private bool m_IsTrigger;
         private Vector2 m_Offset;
         private LayerMask m_ExcludeLayers;
+        private bool m_UsedByEffector;
 
         /// <summary>Bumped whenever the shapes change, so the cached world boxes are rebuilt.</summary>
         [NonSerialized] internal int ShapeVersion;
@@ -43,6 +44,16 @@ namespace UnityEngine
         {
             get => m_ExcludeLayers;
             set => m_ExcludeLayers = value;
+        }
+
+        /// <summary>
+        /// Whether an effector on this object shapes the contacts: with an enabled
+        /// PlatformEffector2D the collider is one-way in the simulation (queries still see a box).
+        /// </summary>
+        public bool usedByEffector
+        {
+            get => m_UsedByEffector;
+            set => m_UsedByEffector = value;
         }
 
         /// <summary>The Rigidbody2D on this object or the nearest parent; null for a static collider.</summary>
@@ -131,14 +142,25 @@ namespace UnityEngine
             return m_WorldBoxes;
         }
 
+        /// <summary>For a collider whose shapes follow another component (a tilemap's cells) while enabled.</summary>
+        internal virtual void OnColliderEnabled()
+        {
+        }
+
+        internal virtual void OnColliderDisabled()
+        {
+        }
+
         private void OnEnable()
         {
             PhysicsWorld.Register(this);
+            OnColliderEnabled();
         }
 
         private void OnDisable()
         {
             PhysicsWorld.Unregister(this);
+            OnColliderDisabled();
         }
 
         private void OnDestroy()

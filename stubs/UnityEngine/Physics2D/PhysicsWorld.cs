@@ -1,5 +1,5 @@
 // Stand-in for the Unity 6 2D physics world: the live colliders and bodies, the fixed step (gravity,
-// velocity, stops against solid boxes), trigger enter/exit messages and the query back end.
+// velocity, stops against solid boxes and one-way platforms), trigger enter/exit messages and the query back end.
 using System;
 using System.Collections.Generic;
 using UnityEngine;
@@ -391,7 +391,7 @@ namespace StandIn
         /// <summary>
         /// How far the movers can go along the unit axis before one of them meets a solid box it
         /// makes contact with. Boxes a mover is already inside do not hold it back, so a body can
-        /// leave a platform it was let into.
+        /// leave a platform it was let into; one-way boxes hold back only a fall onto their top.
         /// </summary>
         private static float AllowedDistance(List<Collider2D> movers, List<Collider2D> obstacles, Vector2 unit, float distance)
         {
@@ -406,6 +406,9 @@ namespace StandIn
                 {
                     if (!CanContact(mover, obstacle))
                         continue;
+                    bool oneWay = IsOneWay(obstacle);
+                    if (oneWay && unit.y >= 0f)
+                        continue;
                     PhysicsBox[] targets = obstacle.GetWorldBoxes(out PhysicsBox targetBounds);
                     if (targets.Length == 0 || !sweptBounds.Touches(targetBounds))
                         continue;
@@ -415,6 +418,8 @@ namespace StandIn
                         foreach (PhysicsBox target in targets)
                         {
                             if (!shapeSwept.Touches(target))
+                                continue;
+                            if (oneWay && (shape.MinY < target.MaxY - PhysicsGeometry.Skin || IsTopCovered(targets, target, shape)))
                                 continue;
                             if (PhysicsGeometry.Sweep(shape, unit, allowed, target, out SweepHit hit)
                                 && !hit.StartedInside && hit.Distance < allowed)
@@ -426,6 +431,40 @@ namespace StandIn
                 }
             }
             return allowed;
+        }
+
+        /// <summary>
+        /// A collider used by an enabled one-way PlatformEffector2D on its object: it stops a body
+        /// only moving down onto its top surface (a box top no box of it covers), from at or above
+        /// that top; bodies pass it going up or sideways, or from inside. Queries still treat it as
+        /// plain boxes.
+        /// </summary>
+        private static bool IsOneWay(Collider2D collider)
+        {
+            if (!collider.usedByEffector)
+                return false;
+            PlatformEffector2D effector = collider.GetComponent<PlatformEffector2D>();
+            return effector != null && effector.isActiveAndEnabled && effector.useOneWay;
+        }
+
+        /// <summary>
+        /// Whether another box of the same one-way collider sits right on top of the target box
+        /// over the mover's width (a ladder cell under another): that face is inside the collider,
+        /// not its top surface, so a body already inside the collider keeps falling past it.
+        /// </summary>
+        private static bool IsTopCovered(PhysicsBox[] boxes, PhysicsBox target, PhysicsBox mover)
+        {
+            float minX = Math.Max(target.MinX, mover.MinX);
+            float maxX = Math.Min(target.MaxX, mover.MaxX);
+            foreach (PhysicsBox box in boxes)
+            {
+                if (Math.Abs(box.MinY - target.MaxY) <= PhysicsGeometry.Skin && box.MaxY > target.MaxY + PhysicsGeometry.Skin
+                    && box.MinX <= minX + PhysicsGeometry.Skin && box.MaxX >= maxX - PhysicsGeometry.Skin)
+                {
+                    return true;
+                }
+            }
+            return false;
         }
 
         /// <summary>
