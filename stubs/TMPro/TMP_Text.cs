@@ -1,6 +1,6 @@
 // Stand-in for TMPro.TMP_Text and TextMeshProUGUI (TextMesh Pro package): the text and its values;
 // sizes are estimated from the character count. A text change the player would see is reported to
-// the host as "[text] <object name>: <text>".
+// the host as "[text] <object name>: <text>", an inline sprite shown as its name in brackets ("[E]").
 using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
@@ -97,6 +97,7 @@ namespace TMPro
         void Report()
         {
             string oneLine = m_text.Replace("\r\n", " / ").Replace("\n", " / ").Replace("\r", " / ");
+            oneLine = TextTags.ShowSprites(oneLine);
             StandIn.Engine.Print($"[text] {gameObject.name}: {oneLine}");
         }
     }
@@ -142,6 +143,11 @@ namespace TMPro
                 return string.Empty;
             });
         }
+
+        static readonly Regex s_NamedSprite = new Regex(@"<sprite\b[^<>]*?\bname\s*=\s*""?([^""<>\s]+)""?[^<>]*>", RegexOptions.IgnoreCase);
+
+        /// <summary>Each &lt;sprite name="X"&gt; as "[X]", the key icon the player sees.</summary>
+        internal static string ShowSprites(string source) => s_NamedSprite.Replace(source, "[$1]");
 
         /// <summary>The number of characters shown (line breaks excluded).</summary>
         internal static int VisibleLength(string source)
