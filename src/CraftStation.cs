@@ -1,6 +1,10 @@
 public enum CraftStation
 {
     None = 0,
+    /// <summary>
+    /// Unknown is zero, the default for an unset station.
+    /// </summary>
+    Unknown = None,
     Oven = 1,
     Anvil = 2,
     Workbench = 3,

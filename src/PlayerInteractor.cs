@@ -9,7 +9,7 @@ using UnityEngine;
 /// </summary>
 public class PlayerInteractor : MonoBehaviour
 {
-    private const string PromptFormat = "{input:Interact} {0}";
+    private const string PromptPrefix = "{input:Interact} ";
 
     [SerializeField] private Vector2 reach = new Vector2(1.6f, 1.6f);
     [SerializeField] private TMP_Text promptText;
@@ -35,7 +35,7 @@ public class PlayerInteractor : MonoBehaviour
         shownTarget = target;
         promptText.gameObject.SetActive(target != null);
         if (target != null)
-            promptText.text = InputPromptFormatter.Format(string.Format(PromptFormat, target.InteractionPrompt));
+            promptText.text = InputPromptFormatter.Format(PromptPrefix + target.InteractionPrompt);
     }
 
     private IInteractable FindTarget()

@@ -54,6 +54,11 @@ namespace UnityEngine.Tilemaps
             return m_CellData.TryGetValue(position, out TileData data) ? data.colliderType : Tile.ColliderType.None;
         }
 
+        internal Sprite GetCellSprite(Vector3Int position)
+        {
+            return m_CellData.TryGetValue(position, out TileData data) ? data.sprite : null;
+        }
+
         public TileBase GetTile(Vector3Int position)
         {
             return m_Tiles.TryGetValue(position, out TileBase tile) ? tile : null;

@@ -1,5 +1,5 @@
-// Stand-in for UnityEngine.Tilemaps.TilemapCollider2D (Unity 6 2D Tilemap package): one whole-cell
-// box for each cell of the tilemap on this object whose tile collides (Sprite or Grid).
+// Stand-in for UnityEngine.Tilemaps.TilemapCollider2D (Unity 6 2D Tilemap package): one box for each
+// cell of the tilemap on this object whose tile collides: the sprite's bounds for Sprite, else the cell.
 using System;
 using System.Collections.Generic;
 using StandIn;
@@ -73,10 +73,19 @@ namespace UnityEngine.Tilemaps
             {
                 foreach (Vector3Int cell in tilemap.UsedCells)
                 {
-                    if (tilemap.GetCellColliderType(cell) == Tile.ColliderType.None)
+                    Tile.ColliderType type = tilemap.GetCellColliderType(cell);
+                    if (type == Tile.ColliderType.None)
                         continue;
                     Vector3 min = tilemap.CellToLocalInterpolated(new Vector3(cell.x, cell.y, cell.z));
                     Vector3 max = tilemap.CellToLocalInterpolated(new Vector3(cell.x + 1, cell.y + 1, cell.z));
+                    Sprite sprite = tilemap.GetCellSprite(cell);
+                    if (type == Tile.ColliderType.Sprite && sprite != null)
+                    {
+                        // The sprite's physics shape, taken as its bounds about the cell centre.
+                        Vector3 center = (min + max) * 0.5f + sprite.bounds.center;
+                        min = center - sprite.bounds.extents;
+                        max = center + sprite.bounds.extents;
+                    }
                     m_Boxes.Add(new PhysicsBox(min.x, min.y, max.x, max.y));
                 }
             }

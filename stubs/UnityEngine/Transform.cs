@@ -87,7 +87,13 @@ namespace UnityEngine
 
         public void Rotate(Vector3 axis, float angle) => localRotation = localRotation * Quaternion.AngleAxis(angle, axis);
 
-        public void Rotate(float xAngle, float yAngle, float zAngle) => localRotation = localRotation * Quaternion.Euler(xAngle, yAngle, zAngle);
+        public void Rotate(float xAngle, float yAngle, float zAngle, Space relativeTo = Space.Self)
+        {
+            if (relativeTo == Space.Self)
+                localRotation = localRotation * Quaternion.Euler(xAngle, yAngle, zAngle);
+            else
+                rotation = Quaternion.Euler(xAngle, yAngle, zAngle) * rotation;
+        }
 
         public void SetParent(Transform newParent) => SetParent(newParent, true);
 
@@ -209,6 +215,12 @@ namespace UnityEngine
             localRotation = other.localRotation;
             localScale = other.localScale;
         }
+    }
+
+    public enum Space
+    {
+        World,
+        Self
     }
 
     public class RectTransform : Transform

@@ -219,10 +219,8 @@ namespace StandIn
             return lo <= hi ? (lo + hi) * 0.5f : (aMin + aMax) * 0.5f;
         }
 
+        /// <summary>The middle of the part two overlapping boxes share: where a cast that starts inside touches.</summary>
         static Vector2 ClosestPoint(PhysicsBox a, PhysicsBox b)
-        {
-            Vector2 center = a.Center;
-            return new Vector2(Math.Clamp(center.x, b.MinX, b.MaxX), Math.Clamp(center.y, b.MinY, b.MaxY));
-        }
+            => new Vector2(Middle(a.MinX, a.MaxX, b.MinX, b.MaxX), Middle(a.MinY, a.MaxY, b.MinY, b.MaxY));
     }
 }
