@@ -65,7 +65,7 @@ namespace StandIn
         /// <summary>Clears every scene, object, timer and registry: a fresh engine for the next test.</summary>
         public static void Reset()
         {
-            foreach (SceneData scene in SceneData.Loaded.ToArray())
+            foreach (SceneData scene in SceneData.Loaded.Append(SceneData.DontDestroy).ToArray())
             {
                 foreach (GameObject root in scene.Roots.ToArray())
                     DestroyNow(root);
