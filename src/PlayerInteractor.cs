@@ -33,9 +33,9 @@ public class PlayerInteractor : MonoBehaviour
             return;
 
         shownTarget = target;
-        promptText.gameObject.SetActive(target != null);
         if (target != null)
             promptText.text = InputPromptFormatter.Format(PromptPrefix + target.InteractionPrompt);
+        promptText.gameObject.SetActive(target != null);
     }
 
     private IInteractable FindTarget()
