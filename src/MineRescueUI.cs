@@ -62,6 +62,7 @@ public sealed class MineRescueUI : MonoBehaviour
 
     public void Show()
     {
+        sosButtonRoot.SetActive(true);
     }
 
     public void Hide()

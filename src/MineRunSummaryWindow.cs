@@ -58,12 +58,8 @@ public class MineRunSummaryWindow : MonoBehaviour
         runDepthValue.text = $"{Mathf.Max(0, runDepth)} м";
         maxDepthValue.text = $"{Mathf.Max(0, allTimeMaxDepth)} м";
         newRecordBadge.SetActive(isNewRecord);
-        // The label is only set when loot exists; with an empty dictionary it keeps whatever text
-        // it had.
-        if (collectedResources.Count > 0)
-        {
-            textCloseButton.text = "ПЕРЕМЕСТИТЬ НА СКЛАД";
-        }
+        // The label names the transfer only when there is loot to move.
+        textCloseButton.text = collectedResources.Count > 0 ? "ПЕРЕМЕСТИТЬ НА СКЛАД" : "ЗАКРЫТЬ";
 
         RebuildResources(collectedResources);
         // Capturing only when hidden keeps a repeated Show from storing the already blocked state

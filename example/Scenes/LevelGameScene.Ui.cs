@@ -79,9 +79,9 @@ namespace Example
             GameObject empty = Ui("EmptyState", w);
             Text(empty.transform, "EmptyLabel", "Ничего не добыто");
             Set(summary, "emptyState", empty);
-            Button close = Button(w, "CloseButton", "", new Vector2(0f, -300f));
+            Button close = Button(w, "CloseButton", "ЗАКРЫТЬ", new Vector2(0f, -300f));
             Set(summary, "closeButton", close);
-            Set(summary, "textCloseButton", close.GetComponentInChildren<TMP_Text>());
+            Set(summary, "textCloseButton", close.GetComponentInChildren<TMP_Text>(true));
             Set(summary, "secondaryCloseButton", Button(w, "SecondaryCloseButton", "×", new Vector2(400f, 300f)));
             Set(hud, "mineRunSummary", summary);
 

@@ -50,6 +50,7 @@ namespace Example
             Add<ForgeManager>(Go("Forge"));
             Set(Add<Storage>(Go("Storage")), "capacity", 40);
             BuildDayNight();
+            BuildMine();
 
             GameObject barrel = Go("Barrel", null, new Vector3(-5.5f, 0.5f, 0f));
             Trigger(barrel, Vector2.one);

@@ -94,11 +94,23 @@ namespace TMPro
                 Report();
         }
 
+        [NonSerialized] bool m_reportPending;
+
+        /// <summary>Prints at the end of the frame what the text then shows, once however often it changed.</summary>
         void Report()
         {
-            string oneLine = m_text.Replace("\r\n", " / ").Replace("\n", " / ").Replace("\r", " / ");
-            oneLine = TextTags.ShowSprites(oneLine);
-            StandIn.Engine.Print($"[text] {gameObject.name}: {oneLine}");
+            if (m_reportPending)
+                return;
+            m_reportPending = true;
+            StandIn.Engine.AddLateTicker(() =>
+            {
+                m_reportPending = false;
+                if (this == null || !isActiveAndEnabled || m_text.Length == 0)
+                    return false;
+                string oneLine = m_text.Replace("\r\n", " / ").Replace("\n", " / ").Replace("\r", " / ");
+                StandIn.Engine.Print($"[text] {gameObject.name}: {TextTags.ShowSprites(oneLine)}");
+                return false;
+            });
         }
     }
 
