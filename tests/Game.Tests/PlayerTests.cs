@@ -68,6 +68,8 @@ namespace Game.Tests
             Assert.Equal(AreaMode.Mine, GameModeController.I.Area.State);
 
             play.Hold(5f, "w");
+            play.Press("enter");
+            play.Hold(1f, "w");
             play.Wait(0.5f);
             Assert.InRange(PlayerAt.y, 0.44f, 0.5f);
             Assert.True(CharacterMain.I.IsGrounded);
