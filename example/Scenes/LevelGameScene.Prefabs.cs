@@ -16,6 +16,8 @@ namespace Example
                 Add<Light2D>(lamp).pointLightOuterRadius = 3f;
                 Add<Lamp>(lamp);
             });
+            StationPrefab("Buildings/WorkbenchPrefab", new Vector2(2f, 1f));
+            StationPrefab("Buildings/GrindstonePrefab", Vector2.one);
         }
 
         static GameObject Prefab(string path, System.Action<GameObject> build)
@@ -28,6 +30,16 @@ namespace Example
             build(prefab);
             return prefab;
         }
+
+        /// <summary>
+        /// A forge station built from the drafting table: its sprite and an interaction trigger over
+        /// its footprint (the building's size); the station's own component is added with its issue.
+        /// </summary>
+        static void StationPrefab(string path, Vector2 size) => Prefab(path, station =>
+        {
+            Add<SpriteRenderer>(station).sprite = Resources.Load<Sprite>("Sprites/" + path.Replace("Prefab", ""));
+            Trigger(station, size);
+        });
 
         /// <summary>A dropped ore: the item asset is loaded after the prefab is registered, since it names it.</summary>
         static void PickupPrefab(string item) => Prefab("Pickups/" + item, pickup =>

@@ -54,6 +54,7 @@ namespace Example
             GameObject barrel = Go("Barrel", null, new Vector3(-5.5f, 0.5f, 0f));
             Trigger(barrel, Vector2.one);
             Add<Barrel>(barrel);
+            BuildForge(world, ui, player);
 
             WireUi(ui, player, world);
         }

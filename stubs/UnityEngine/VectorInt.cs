@@ -134,6 +134,8 @@ namespace UnityEngine
         public static Vector3Int forward => new Vector3Int(0, 0, 1);
         public static Vector3Int back => new Vector3Int(0, 0, -1);
 
+        public int sqrMagnitude => x * x + y * y + z * z;
+
         public void Set(int newX, int newY, int newZ)
         {
             x = newX;
