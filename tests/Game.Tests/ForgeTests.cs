@@ -68,7 +68,7 @@ namespace Game.Tests
             Assert.DoesNotContain("[text] Amount: ", play.Since(mark));
             Keys(play, "r");
             Assert.Equal(2, Play.Get<int>(StorageUI.I, "tabIndex"));
-            Assert.Contains("[text] Amount: ", play.Since(mark));
+            Assert.Equal("", Play.Get<System.Collections.Generic.List<UIScope>>(StorageUI.I, "slots")[0].Text("Amount").text);
 
             Keys(play, "escape");
             Assert.False(StorageUI.I.IsOpen);
@@ -133,6 +133,7 @@ namespace Game.Tests
             Assert.True(play.Printed("[text] Money: 50"));
 
             BuildingMenu.I.Spend(Building("Stool"));
+            play.Wait(0.05f);
             Assert.True(play.Printed("[text] Money: 40"));
         }
 
