@@ -14,22 +14,17 @@ public class BuildingPlayer : Singleton<BuildingPlayer>
 {
     [SerializeField] private List<Building> buildings = new List<Building>();
     [SerializeField] private Tilemap buildingsTilemap;
-    [SerializeField] private Tilemap groundTilemap;
-    [SerializeField] private Transform placedRoot;
 
     private readonly Dictionary<Building, int> amounts = new Dictionary<Building, int>();
-    private readonly Dictionary<Vector3Int, Placed> placed = new Dictionary<Vector3Int, Placed>();
+    /// <summary>
+    /// The cells where this player placed a building, so only those can be taken back.
+    /// </summary>
+    private readonly Dictionary<Vector3Int, Building> placed = new Dictionary<Vector3Int, Building>();
     private int selectedIndex;
 
     public event Action<Building, int> Received;
 
     public Building Selected => buildings.Count > 0 ? buildings[selectedIndex] : null;
-
-    private struct Placed
-    {
-        public Building Building;
-        public GameObject Instance;
-    }
 
     private void Start()
     {
@@ -83,16 +78,10 @@ public class BuildingPlayer : Singleton<BuildingPlayer>
             return false;
 
         Vector3Int cell = buildingsTilemap.WorldToCell(transform.position);
-        if (placed.ContainsKey(cell) || buildingsTilemap.HasTile(cell) || (groundTilemap != null && groundTilemap.HasTile(cell)))
+        if (!Singleton<BuildingSystem>.I.TryBuildInMine(transform.position, building))
             return false;
 
-        GameObject instance = null;
-        if (building.HasPrefab)
-            instance = Instantiate(building.Prefab, buildingsTilemap.GetCellCenterWorld(cell), Quaternion.identity, placedRoot);
-        else
-            buildingsTilemap.SetTile(cell, building.GetTile(0, 0));
-
-        placed[cell] = new Placed { Building = building, Instance = instance };
+        placed[cell] = building;
         amounts[building] = GetAmount(building) - 1;
         SoundManager.I.PlaySound(SoundID.BuildingPlace);
         RefreshHUD();
@@ -108,16 +97,11 @@ public class BuildingPlayer : Singleton<BuildingPlayer>
             return false;
 
         Vector3Int cell = buildingsTilemap.WorldToCell(transform.position);
-        if (!placed.TryGetValue(cell, out Placed building))
+        if (!placed.TryGetValue(cell, out Building building) || !Singleton<BuildingSystem>.I.TryRemove(transform.position))
             return false;
 
         placed.Remove(cell);
-        if (building.Instance != null)
-            Destroy(building.Instance);
-        else
-            buildingsTilemap.SetTile(cell, null);
-
-        amounts[building.Building] = GetAmount(building.Building) + 1;
+        amounts[building] = GetAmount(building) + 1;
         SoundManager.I.PlaySound(SoundID.BuildingRemove);
         RefreshHUD();
         return true;

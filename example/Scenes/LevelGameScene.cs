@@ -184,8 +184,6 @@ namespace Example
             var buildings = Add<BuildingPlayer>(player);
             Set(buildings, "buildings", new List<Building> { Resources.Load<Building>("Buildings/Ladder"), Resources.Load<Building>("Buildings/Lamp") });
             Set(buildings, "buildingsTilemap", world.Buildings);
-            Set(buildings, "groundTilemap", world.Ground);
-            Set(buildings, "placedRoot", Go("PlacedBuildings").transform);
 
             GameObject camera = Go("Main Camera", player.transform, new Vector3(0f, 1f, -10f));
             camera.tag = "MainCamera";

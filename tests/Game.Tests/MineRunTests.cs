@@ -136,5 +136,35 @@ namespace Game.Tests
             Assert.False(Play.Get<GameObject>(summary, "newRecordBadge").activeSelf);
             Assert.Equal("9 м", Play.Get<TMP_Text>(summary, "maxDepthValue").text);
         }
+    
+        [Fact]
+        public void LaddersAndLampsArePlacedClimbedLitAndTakenBackWhileAnyAreLeft()
+        {
+            using var play = AtTheShaft();
+            Building ladder = Resources.Load<Building>("Buildings/Ladder"), lamp = Resources.Load<Building>("Buildings/Lamp");
+            BuildingPlayer.I.AddBuilding(ladder, 1);
+            BuildingPlayer.I.AddBuilding(lamp, 1);
+            CharacterMain.I.transform.position = new Vector3(4.5f, -9.55f, 0f);
+            play.Wait(0.5f);
+
+            play.Press("b");
+            play.Press("b");
+            Assert.Equal(0, BuildingPlayer.I.GetAmount(ladder));
+            play.Hold(1f, "w");
+            Assert.True(CharacterMain.I.transform.position.y > -8.6f);
+            play.Hold(1f, "s");
+            play.Press("x");
+            Assert.Equal(1, BuildingPlayer.I.GetAmount(ladder));
+
+            play.Press("c");
+            play.Hold(0.5f, "d");
+            play.Press("b");
+            Assert.Equal(0, BuildingPlayer.I.GetAmount(lamp));
+            play.Wait(31f);
+            Assert.False(Lantern.HasLight);
+            play.Hold(0.5f, "f", "d");
+            Assert.NotNull(GameObject.Find("Cracks").GetComponent<UnityEngine.Tilemaps.Tilemap>().GetTile(new Vector3Int(7, -10, 0)));
+            Assert.False(Lamp.CheckIllumination(new Vector3(0.5f, -9.5f, 0f)));
+        }
     }
 }
