@@ -163,9 +163,9 @@ public sealed class ChoiceAction : MonoBehaviour
 
     public void Close()
     {
-        Core.Infrastructure.Foundation.Singleton<SoundManager>.I.PlaySound(SoundID.UISelect);
         // Close only starts the fade; FinishClose does the cleanup once alpha is near zero.
         if (!IsOpen) return;
+        Core.Infrastructure.Foundation.Singleton<SoundManager>.I.PlaySound(SoundID.UISelect);
         IsOpen = false;
         closing = true;
     }
