@@ -56,6 +56,7 @@ namespace Example
             Trigger(barrel, Vector2.one);
             Add<Barrel>(barrel);
             BuildForge(world, ui, player);
+            BuildEquipment(ui);
 
             WireUi(ui, player, world);
         }
