@@ -16,6 +16,8 @@ public static class InputPromptFormatter
     private static readonly Dictionary<string, string[]> Glyphs = new Dictionary<string, string[]>
     {
         { "Confirm", new[] { "Enter", "A", "Cross", "South" } },
+        // The other button of the minigames' primary action, shown beside Confirm.
+        { "Confirm_Info", new[] { "E", "Y", "Triangle", "North" } },
         { "Interact", new[] { "E", "Y", "Triangle", "North" } },
         { "Jump", new[] { "Space", "A", "Cross", "South" } },
         { "NavigateLeft", new[] { "A", "DpadLeft", "DpadLeft", "DpadLeft" } },

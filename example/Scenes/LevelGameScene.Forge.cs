@@ -15,9 +15,10 @@ namespace Example
 
         /// <summary>
         /// The forge: its bounds and camera, the building system over the level's grid, the drafting
-        /// table and the shelves, the building lists, and the construction and storage windows.
+        /// table and the shelves, the building lists, and the construction and storage windows; returns
+        /// where the forge's buildings go.
         /// </summary>
-        static void BuildForge(World world, Ui ui, GameObject player)
+        static Transform BuildForge(World world, Ui ui, GameObject player)
         {
             GameObject bounds = Go("CameraBoundsForge", null, new Vector3(0f, 3f, 0f));
             bounds.layer = 2;
@@ -54,6 +55,7 @@ namespace Example
 
             BuildConstructionUi(ui.Canvas);
             BuildStorageUi(ui.Canvas);
+            return root;
         }
 
         static Building LoadBuilding(string name) => Resources.Load<Building>("Buildings/" + name);

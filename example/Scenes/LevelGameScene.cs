@@ -55,7 +55,7 @@ namespace Example
             GameObject barrel = Go("Barrel", null, new Vector3(-5.5f, 0.5f, 0f));
             Trigger(barrel, Vector2.one);
             Add<Barrel>(barrel);
-            BuildForge(world, ui, player);
+            BuildCrafting(BuildForge(world, ui, player), ui.Canvas);
 
             WireUi(ui, player, world);
         }
