@@ -68,7 +68,7 @@ namespace Game.Tests
             Assert.DoesNotContain("[text] Amount: ", play.Since(mark));
             Keys(play, "r");
             Assert.Equal(2, Play.Get<int>(StorageUI.I, "tabIndex"));
-            Assert.Contains("[text] Amount: ", play.Since(mark));
+            Assert.Empty(Play.Get<IList>(StorageUI.I, "entries"));
 
             Keys(play, "escape");
             Assert.False(StorageUI.I.IsOpen);
@@ -133,6 +133,7 @@ namespace Game.Tests
             Assert.True(play.Printed("[text] Money: 50"));
 
             BuildingMenu.I.Spend(Building("Stool"));
+            play.Wait(0.1f);
             Assert.True(play.Printed("[text] Money: 40"));
         }
 
