@@ -1,6 +1,5 @@
 using Core.Foundation;
 using Core.Infrastructure.Foundation;
-using Core.Localization;
 using Cysharp.Threading.Tasks;
 using GamePlay;
 using UnityEngine;

@@ -161,7 +161,7 @@ public abstract class ItemStorage<T> : SingletonMono<T> where T : ItemStorage<T>
         return true;
     }
 
-    public bool TryRemove(Item item, int amount)
+    public bool TryRemove(Item item, int amount = 1)
     {
         return TryRemove(item, amount, out _);
     }
@@ -192,7 +192,7 @@ public abstract class ItemStorage<T> : SingletonMono<T> where T : ItemStorage<T>
         return true;
     }
 
-    public bool Has(Item item, int amount) => GetAmount(item) >= amount;
+    public bool Has(Item item, int amount = 1) => GetAmount(item) >= amount;
 
     public int GetAmount(Item item)
     {
@@ -234,7 +234,7 @@ public abstract class ItemStorage<T> : SingletonMono<T> where T : ItemStorage<T>
     /// <summary>
     /// Counts room left in partial stacks of this item plus empty slots times MaxStackSize.
     /// </summary>
-    public bool CanAdd(Item item, int amount)
+    public bool CanAdd(Item item, int amount = 1)
     {
         int free = 0;
 

@@ -1,12 +1,21 @@
 using Core.Infrastructure.Foundation;
+using Cysharp.Threading.Tasks;
+using GamePlay;
 using UnityEngine;
 
 /// <summary>
-/// The counter where customers are served. It stays closed until the player opens it.
+/// The counter where customers are served, one at a time. A customer walks up and registers in
+/// its trigger; once the counter is open, the customer's cutscene plays there. The player opens a
+/// closed counter by jumping next to it, and hands a finished order in by standing at the open
+/// counter.
 /// </summary>
 public class OrderCounter : Singleton<OrderCounter>
 {
-    [SerializeField, Min(0f)] private float jumpOpenDistance = 1.5f;
+    [SerializeField] private Transform servicePoint;
+    [SerializeField, Min(0f)] private float reach = 1.5f;
+
+    private AbstractCharacter customer;
+    private bool customerRegistered;
 
     public bool IsOpen { get; set; }
 
@@ -15,16 +24,81 @@ public class OrderCounter : Singleton<OrderCounter>
     /// </summary>
     public bool TryOpenFromJump(Vector3 playerPosition)
     {
-        if (IsOpen || Mathf.Abs(playerPosition.x - transform.position.x) > jumpOpenDistance)
+        if (IsOpen || !IsWithinReach(playerPosition))
             return false;
 
-        Open();
+        OpenForTutorial();
+        SoundManager.I.PlaySound(SoundID.DoorOpen);
         return true;
     }
 
-    private void Open()
+    /// <summary>
+    /// Opens the counter without the player's jump, when a script has played the opening.
+    /// </summary>
+    public void OpenForTutorial()
     {
         IsOpen = true;
-        SoundManager.I.PlaySound(SoundID.DoorOpen);
+    }
+
+    /// <summary>
+    /// Walks the customer to the counter and waits until it registers there. Refused while
+    /// another customer is at the counter.
+    /// </summary>
+    public async UniTask<bool> ReceiveCustomer(AbstractCharacter arriving)
+    {
+        if (arriving == null || customer != null)
+            return false;
+
+        customer = arriving;
+        customerRegistered = false;
+        if (!await arriving.Approach(servicePoint, destroyCancellationToken))
+        {
+            customer = null;
+            return false;
+        }
+
+        await UniTask.WaitUntil(() => customerRegistered, PlayerLoopTiming.Update, destroyCancellationToken);
+        return true;
+    }
+
+    public void RegisterCustomer(AbstractCharacter arriving)
+    {
+        if (arriving == customer)
+            customerRegistered = true;
+    }
+
+    /// <summary>
+    /// Frees the counter and walks the customer home.
+    /// </summary>
+    public async UniTask ReleaseCustomer(AbstractCharacter leaving)
+    {
+        if (leaving == customer)
+        {
+            customer = null;
+            customerRegistered = false;
+        }
+
+        await leaving.Leave();
+    }
+
+    private void Update()
+    {
+        if (!IsOpen)
+            return;
+
+        AbstractCutscene cutscene = customerRegistered ? customer.CurrentCutscene : null;
+        if (cutscene != null && !cutscene.IsPlaying && !cutscene.IsFinished)
+            cutscene.Play().Forget();
+
+        // A finished order is handed in as soon as the player stands at the open counter.
+        CharacterMain player = Singleton<CharacterMain>.I;
+        ActiveOrder order = OrderSystem.I != null ? OrderSystem.I.CurrentOrder : null;
+        if (order != null && order.IsReady && player != null && IsWithinReach(player.transform.position))
+            OrderSystem.I.CompleteOrder();
+    }
+
+    private bool IsWithinReach(Vector3 position)
+    {
+        return Mathf.Abs(position.x - transform.position.x) <= reach && Mathf.Abs(position.y - transform.position.y) <= reach;
     }
 }

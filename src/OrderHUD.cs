@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Core.Audio;
 using Core.Infrastructure.Foundation;
 using TMPro;
 using UnityEngine;

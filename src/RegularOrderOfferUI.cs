@@ -5,7 +5,6 @@ using GamePlay;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
-using Quaridex;
 
 /// <summary>
 /// Modal offer panel for customer orders and story orders. While open it blocks player input, and

@@ -57,6 +57,7 @@ namespace Example
             Add<Barrel>(barrel);
             BuildCrafting(BuildForge(world, ui, player), ui.Canvas);
             BuildEquipment(ui);
+            BuildOrders(ui.Canvas);
 
             WireUi(ui, player, world);
         }

@@ -31,6 +31,9 @@ namespace TMPro
             }
         }
 
+        /// <summary>Whether tags are parsed; kept as a value.</summary>
+        public bool richText { get; set; } = true;
+
         public float fontSize
         {
             get => m_fontSize;
