@@ -12,7 +12,7 @@ namespace Example
 
         /// <summary>
         /// Crafting: the oven among the forge's buildings, the recipe window, the oven's bellows
-        /// window and the minigame results window.
+        /// window, the minigame results window and the other stations.
         /// </summary>
         static void BuildCrafting(Transform forgeBuildings, Transform canvas)
         {
@@ -25,6 +25,7 @@ namespace Example
             BuildCraftUi(canvas);
             BuildOvenUi(canvas);
             BuildMinigameResult(canvas);
+            BuildStations(forgeBuildings, canvas);
         }
 
         static void BuildCraftUi(Transform canvas)

@@ -16,8 +16,8 @@ namespace Example
                 Add<Light2D>(lamp).pointLightOuterRadius = 3f;
                 Add<Lamp>(lamp);
             });
-            StationPrefab("Buildings/WorkbenchPrefab", new Vector2(2f, 1f));
-            StationPrefab("Buildings/GrindstonePrefab", Vector2.one);
+            StationPrefab("Buildings/WorkbenchPrefab", new Vector2(2f, 1f), station => Set(Add<Workbench>(station), "recipes", Recipes("Axe")));
+            StationPrefab("Buildings/GrindstonePrefab", Vector2.one, station => Set(Add<Grindstone>(station), "recipes", Recipes("SharpenedSword")));
         }
 
         static GameObject Prefab(string path, System.Action<GameObject> build)
@@ -32,13 +32,14 @@ namespace Example
         }
 
         /// <summary>
-        /// A forge station built from the drafting table: its sprite and an interaction trigger over
-        /// its footprint (the building's size); the station's own component is added with its issue.
+        /// A forge station built from the drafting table: its sprite, an interaction trigger over its
+        /// footprint (the building's size) and the station's own component.
         /// </summary>
-        static void StationPrefab(string path, Vector2 size) => Prefab(path, station =>
+        static void StationPrefab(string path, Vector2 size, System.Action<GameObject> component) => Prefab(path, station =>
         {
             Add<SpriteRenderer>(station).sprite = Resources.Load<Sprite>("Sprites/" + path.Replace("Prefab", ""));
             Trigger(station, size);
+            component(station);
         });
 
         /// <summary>A dropped ore: the item asset is loaded after the prefab is registered, since it names it.</summary>
