@@ -24,8 +24,36 @@ namespace Example
             var regulars = new List<AbstractCharacter> { Customer<AbstractCharacter>("Peasant", SoundID.Footstep) };
             Set(Add<RegularOrderManager>(Go("RegularOrders")), "customers", regulars);
 
+            GameObject forgeArea = Go("ForgeArea", null, new Vector3(0f, 3f, 0f));
+            forgeArea.layer = 2;
+            var area = Add<BoxCollider2D>(forgeArea);
+            area.size = new Vector2(40f, 6f);
+            area.isTrigger = true;
+
+            var horse = Customer<CharacterHorse>("Horse", SoundID.HorseFootstep);
+            var horseOrder = Cutscene<HorseOrder>(horse, "horseOrder", "Orders/Horseshoes");
+            horseOrder.ForgeAreaCollider = area;
+            var lumberjack = Customer<AbstractCharacter>("Lumberjack", SoundID.Footstep);
+            var lumberjackOrder = Cutscene<LumberjackOrder>(lumberjack, "lumberjackOrder", "Orders/Axe");
+            Set(lumberjackOrder, "AxeHeadRecipe", Resources.Load<CraftRecipe>("Recipes/AxeHead"));
+            Set(lumberjackOrder, "buildingWorkbench", Resources.Load<Building>("Buildings/Workbench"));
+            Set(lumberjackOrder, "returnForgeCollider", area);
+            var knight = Customer<AbstractCharacter>("Knight", SoundID.Footstep);
+            var knightOrder = Cutscene<KnightOrder>(knight, "sharpeningOrder", "Orders/Sword");
+            Set(knightOrder, "dullSword", Resources.Load<Item>("Items/DullSword"));
+            Set(knightOrder, "grindstoneBuilding", Resources.Load<Building>("Buildings/Grindstone"));
+
             BuildOrderHud(canvas);
             BuildOfferWindow(canvas);
+        }
+
+        /// <summary>The customer's story order, played at the counter.</summary>
+        static T Cutscene<T>(AbstractCharacter customer, string orderField, string order) where T : AbstractCutscene
+        {
+            var cutscene = Add<T>(customer.gameObject);
+            Set(cutscene, orderField, Resources.Load<CraftOrder>(order));
+            Set(customer, "currentCutscene", cutscene);
+            return cutscene;
         }
 
         /// <summary>A customer waiting out of sight at its home, shown while it walks to the counter and back.</summary>

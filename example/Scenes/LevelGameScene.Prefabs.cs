@@ -11,6 +11,8 @@ namespace Example
         {
             PickupPrefab("Coal");
             PickupPrefab("Iron");
+            PickupPrefab("Wood");
+            PickupPrefab("Sandstone");
             Prefab("Buildings/LampPrefab", lamp =>
             {
                 Add<Light2D>(lamp).pointLightOuterRadius = 3f;

@@ -111,6 +111,11 @@ namespace Example
                 world.Ores.SetTile(cell, coal);
             foreach (var cell in new[] { new Vector3Int(5, -13, 0), new Vector3Int(-9, -16, 0) })
                 world.Ores.SetTile(cell, iron);
+            TileBase roots = Tile("Roots"), sandstone = Tile("SandstoneOre");
+            foreach (var cell in new[] { new Vector3Int(-7, -9, 0), new Vector3Int(4, -11, 0), new Vector3Int(-10, -13, 0) })
+                world.Ores.SetTile(cell, roots);
+            foreach (var cell in new[] { new Vector3Int(-1, -11, 0), new Vector3Int(8, -12, 0) })
+                world.Ores.SetTile(cell, sandstone);
             world.ForegroundRock.SetTile(new Vector3Int(-4, -11, 0), Tile("ForegroundRock"));
             return world;
         }
