@@ -3,10 +3,14 @@ using UnityEngine;
 
 /// <summary>
 /// A scripted scene (a customer's order, a story task). Play runs it once: IsPlaying while it
-/// runs, IsFinished after, however it ended.
+/// runs, IsFinished after, however it ended. A story task plays by itself in a new game, once the
+/// task before it has finished.
 /// </summary>
 public abstract class AbstractCutscene : MonoBehaviour
 {
+    [SerializeField] private bool playInNewGame;
+    [SerializeField] private AbstractCutscene previous;
+
     public bool IsPlaying { get; private set; }
     public bool IsFinished { get; private set; }
 
@@ -28,6 +32,21 @@ public abstract class AbstractCutscene : MonoBehaviour
     }
 
     protected abstract UniTask PlayCutscene();
+
+    private void Start()
+    {
+        // A level opened straight from the editor, not from the menu, skips the story.
+        if (playInNewGame && Bootstrap.TargetScene != GameScene.LevelGame)
+            PlayAfterPrevious().Forget();
+    }
+
+    private async UniTaskVoid PlayAfterPrevious()
+    {
+        if (previous != null)
+            await UniTask.WaitUntil(() => previous.IsFinished, PlayerLoopTiming.Update, destroyCancellationToken);
+
+        await Play();
+    }
 
     protected static bool IsTouchingAny(Collider2D[] colliders, Collider2D other)
     {

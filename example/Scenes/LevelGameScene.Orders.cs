@@ -12,7 +12,7 @@ namespace Example
         public const float CustomerHomeX = -30f;
 
         /// <summary>The counter with its customers, the order system, the order panel and the offer window.</summary>
-        static void BuildOrders(Transform canvas)
+        static Story BuildOrders(Transform canvas)
         {
             Add<OrderSystem>(Go("OrderSystem"));
 
@@ -45,6 +45,7 @@ namespace Example
 
             BuildOrderHud(canvas);
             BuildOfferWindow(canvas);
+            return new Story { Counter = counterObject.GetComponent<BoxCollider2D>(), Horse = horse, Lumberjack = lumberjack, Knight = knight };
         }
 
         /// <summary>The customer's story order, played at the counter.</summary>

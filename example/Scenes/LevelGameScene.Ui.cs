@@ -34,7 +34,6 @@ namespace Example
 
             var fade = Add<UIFade>(Ui("Fade", root));
             Set(fade, "overlay", Add<CanvasGroup>(fade.gameObject));
-            Set(fade, "startBlack", false);
             Add<InputIconService>(Go("InputIcons"));
             return ui;
         }

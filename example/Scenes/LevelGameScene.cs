@@ -23,6 +23,7 @@ namespace Example
         public const int Ground = 6, Player = 7, Platform = 8, Enemy = 9, Pickup = 10, Interactable = 11;
         public const int MinX = -24, MaxX = 23, Bottom = -40;
         public static readonly Vector3 PlayerStart = new Vector3(-2.5f, 0.46f, 0f);
+        public static readonly Vector3 BarrelPosition = new Vector3(8.5f, -9.5f, 0f);
 
         /// <summary>The project's layer names and which layers collide, as the engine's settings hold them.</summary>
         public static void ConfigureLayers()
@@ -49,15 +50,16 @@ namespace Example
             Set(Add<GameModeController>(Go("GameMode")), "mineEntrance", Go("MineEntrance", null, new Vector3(0f, -1f, 0f)).transform);
             Add<ForgeManager>(Go("Forge"));
             Set(Add<Storage>(Go("Storage")), "capacity", 40);
-            BuildDayNight();
+            DayNightController clock = BuildDayNight();
             BuildMine();
 
-            GameObject barrel = Go("Barrel", null, new Vector3(-5.5f, 0.5f, 0f));
+            // Longbeard's lantern lies in a barrel buried right of the shaft ladder in the mine.
+            GameObject barrel = Go("Barrel", null, BarrelPosition);
             Trigger(barrel, Vector2.one);
             Add<Barrel>(barrel);
             BuildCrafting(BuildForge(world, ui, player), ui.Canvas);
             BuildEquipment(ui);
-            BuildOrders(ui.Canvas);
+            BuildStory(BuildOrders(ui.Canvas), clock, world);
 
             WireUi(ui, player, world);
         }
@@ -105,6 +107,11 @@ namespace Example
             }
             for (int y = -10; y <= -1; y++)
                 world.Buildings.SetTile(new Vector3Int(0, y, 0), ladder);
+            for (int x = 8; x <= 9; x++)
+            {
+                for (int y = -10; y <= -9; y++)
+                    world.Ground.SetTile(new Vector3Int(x, y, 0), null);
+            }
 
             TileBase coal = Tile("CoalOre"), iron = Tile("IronOre");
             foreach (var cell in new[] { new Vector3Int(7, -9, 0), new Vector3Int(-7, -10, 0), new Vector3Int(2, -11, 0), new Vector3Int(-3, -12, 0) })
@@ -198,7 +205,7 @@ namespace Example
             return player;
         }
 
-        static void BuildDayNight()
+        static DayNightController BuildDayNight()
         {
             GameObject root = Go("DayNight");
             var sun = Add<Light2D>(Go("SurfaceLight", root.transform));
@@ -227,6 +234,7 @@ namespace Example
                 }
             };
             Set(clock, "surfaceColor", colors);
+            return clock;
         }
     }
 }

@@ -126,9 +126,13 @@ namespace Game.Tests
         public void MoneyShownChangesWhenEarnedAndSpent()
         {
             using var play = InLevel();
-            play.Hold(0.7f, "a");
+            CharacterMain.I.transform.position = new Vector3(9.2f, -9.55f, 0f);
+            play.Wait(0.3f);
             Keys(play, "e");
             play.Wait(1.5f);
+            Keys(play, "enter");
+            CharacterMain.I.transform.position = Example.LevelGameScene.PlayerStart;
+            play.Wait(0.3f);
             Keys(play, "enter", "tab");
             Assert.True(play.Printed("[text] Money: 50"));
 

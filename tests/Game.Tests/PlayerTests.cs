@@ -84,7 +84,7 @@ namespace Game.Tests
         public void TheBarrelGivesMoneyAndTheLanternOnce()
         {
             using var play = InLevel();
-            play.Hold(0.7f, "a");
+            Teleport(play, 9.2f, -9.55f);
             Assert.True(play.Printed("[text] InteractionPrompt: [E] Бочка"));
 
             play.Press("e");
