@@ -77,7 +77,8 @@ public class RegularOrderManager : Singleton<RegularOrderManager>
             if (await answer.Task)
                 await OrderSystem.I.WaitForComplete();
 
-            OrderCounter.I.ReleaseCustomer(customer).Forget();
+            // The next customer comes only after this one is back home.
+            await OrderCounter.I.ReleaseCustomer(customer);
         }
         finally
         {
