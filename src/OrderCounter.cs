@@ -5,9 +5,8 @@ using UnityEngine;
 
 /// <summary>
 /// The counter where customers are served, one at a time. A customer walks up and registers in
-/// its trigger; once the counter is open, the customer's cutscene plays there. The player opens a
-/// closed counter by jumping next to it, and hands a finished order in by standing at the open
-/// counter.
+/// its trigger; its cutscene plays once the player comes to the open counter. The player opens a
+/// closed counter by jumping next to it, and hands a finished order in at the open counter.
 /// </summary>
 public class OrderCounter : Singleton<OrderCounter>
 {
@@ -81,19 +80,22 @@ public class OrderCounter : Singleton<OrderCounter>
         await leaving.Leave();
     }
 
+    /// <summary>
+    /// The counter is open and the player stands at it: customers are served.
+    /// </summary>
+    public bool IsServing => IsOpen && Singleton<CharacterMain>.I != null && IsWithinReach(Singleton<CharacterMain>.I.transform.position);
+
     private void Update()
     {
-        if (!IsOpen)
+        if (!IsServing)
             return;
 
         AbstractCutscene cutscene = customerRegistered ? customer.CurrentCutscene : null;
         if (cutscene != null && !cutscene.IsPlaying && !cutscene.IsFinished)
             cutscene.Play().Forget();
 
-        // A finished order is handed in as soon as the player stands at the open counter.
-        CharacterMain player = Singleton<CharacterMain>.I;
         ActiveOrder order = OrderSystem.I != null ? OrderSystem.I.CurrentOrder : null;
-        if (order != null && order.IsReady && player != null && IsWithinReach(player.transform.position))
+        if (order != null && order.IsReady)
             OrderSystem.I.CompleteOrder();
     }
 

@@ -66,7 +66,7 @@ public class RegularOrderManager : Singleton<RegularOrderManager>
             if (!await OrderCounter.I.ReceiveCustomer(customer))
                 return;
 
-            await UniTask.WaitUntil(() => OrderCounter.I.IsOpen, PlayerLoopTiming.Update, destroyCancellationToken);
+            await UniTask.WaitUntil(() => OrderCounter.I.IsServing, PlayerLoopTiming.Update, destroyCancellationToken);
             var answer = new UniTaskCompletionSource<bool>();
             RegularOrderOfferUI.I.Show(
                 offer,

@@ -18,6 +18,7 @@ namespace Example
 
             GameObject counterObject = Go("OrderCounter", null, CounterPosition);
             Trigger(counterObject, new Vector2(2f, 1f));
+            Add<SpriteRenderer>(counterObject).sprite = Resources.Load<Sprite>("Sprites/Buildings/Counter");
             var counter = Add<OrderCounter>(counterObject);
             Set(counter, "servicePoint", Go("ServicePoint", null, CounterPosition + Vector3.left).transform);
 

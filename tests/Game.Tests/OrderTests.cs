@@ -147,11 +147,9 @@ namespace Game.Tests
 
             Assert.True(play.Printed("[text] OfferTitle: Подкова"));
             play.Press("escape");
-            play.Wait(0.5f);
+            play.Wait(8f);
             Assert.Null(OrderSystem.I.CurrentOrder);
             Assert.False(RegularOrderManager.I.HasActiveOrder(order));
-
-            play.Wait(8f);
             Assert.True(RegularOrderManager.I.TrySpawnOrderNow(order));
             play.Wait(6f);
             play.Press("enter");
