@@ -113,18 +113,19 @@ namespace Example
                     world.Ground.SetTile(new Vector3Int(x, y, 0), null);
             }
 
-            TileBase coal = Tile("CoalOre"), iron = Tile("IronOre");
-            foreach (var cell in new[] { new Vector3Int(7, -9, 0), new Vector3Int(-7, -10, 0), new Vector3Int(2, -11, 0), new Vector3Int(-3, -12, 0) })
-                world.Ores.SetTile(cell, coal);
-            foreach (var cell in new[] { new Vector3Int(5, -13, 0), new Vector3Int(-9, -16, 0) })
-                world.Ores.SetTile(cell, iron);
-            TileBase roots = Tile("Roots"), sandstone = Tile("SandstoneOre");
-            foreach (var cell in new[] { new Vector3Int(-7, -9, 0), new Vector3Int(4, -11, 0), new Vector3Int(-10, -13, 0) })
-                world.Ores.SetTile(cell, roots);
-            foreach (var cell in new[] { new Vector3Int(-1, -11, 0), new Vector3Int(8, -12, 0) })
-                world.Ores.SetTile(cell, sandstone);
+            // Ore for the first day's orders, most of it in the chamber's floor (cells y = -11).
+            Ores(world, "CoalOre", (7, -9), (-7, -10), (2, -11), (-3, -12), (-5, -11), (5, -11));
+            Ores(world, "IronOre", (-2, -11), (1, -11), (3, -11), (6, -11), (5, -13), (-9, -16));
+            Ores(world, "Roots", (-7, -9), (4, -11), (-10, -13));
+            Ores(world, "SandstoneOre", (-1, -11), (8, -12));
             world.ForegroundRock.SetTile(new Vector3Int(-4, -11, 0), Tile("ForegroundRock"));
             return world;
+        }
+
+        static void Ores(World world, string tile, params (int x, int y)[] cells)
+        {
+            foreach (var (x, y) in cells)
+                world.Ores.SetTile(new Vector3Int(x, y, 0), Tile(tile));
         }
 
         static Tilemap Tilemap(Grid grid, string name, int layer)
