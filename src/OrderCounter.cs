@@ -4,8 +4,9 @@ using GamePlay;
 using UnityEngine;
 
 /// <summary>
-/// The counter where customers are served, one at a time. A customer walks up and registers in
-/// its trigger; its cutscene plays once the player comes to the open counter. The player opens a
+/// The counter where customers are served, one at a time: the next waits until the last has left.
+/// A customer walks up and registers in its trigger; its cutscene plays once the player comes to
+/// the open counter. The player opens a
 /// closed counter by jumping next to it, and hands a finished order in at the open counter.
 /// </summary>
 public class OrderCounter : Singleton<OrderCounter>
@@ -40,14 +41,15 @@ public class OrderCounter : Singleton<OrderCounter>
     }
 
     /// <summary>
-    /// Walks the customer to the counter and waits until it registers there. Refused while
-    /// another customer is at the counter.
+    /// Walks the customer to the counter, after the one before it has left, and waits until it
+    /// registers there. Refused while the counter is closed.
     /// </summary>
     public async UniTask<bool> ReceiveCustomer(AbstractCharacter arriving)
     {
-        if (arriving == null || customer != null)
+        if (arriving == null || !IsOpen)
             return false;
 
+        await UniTask.WaitUntil(() => customer == null, PlayerLoopTiming.Update, destroyCancellationToken);
         customer = arriving;
         customerRegistered = false;
         if (!await arriving.Approach(servicePoint, destroyCancellationToken))

@@ -24,16 +24,16 @@ namespace Game.Tests
             return play;
         }
 
-        /// <summary>Brings the customer to the counter and opens it by jumping beside it.</summary>
+        /// <summary>Opens the counter by jumping beside it and brings the customer there.</summary>
         static void Receive(Play play, AbstractCharacter customer)
         {
+            play.Press("space");
+            play.Wait(0.5f);
             bool received = false;
             async UniTaskVoid Walk() => received = await OrderCounter.I.ReceiveCustomer(customer);
             Walk().Forget();
             play.Wait(6f);
             Assert.True(received);
-            play.Press("space");
-            play.Wait(0.5f);
         }
 
         /// <summary>Confirms dialogue lines until the offer window shows (or the cutscene waits).</summary>
@@ -62,6 +62,10 @@ namespace Game.Tests
         {
             using var play = AtTheCounter();
             AbstractCharacter horse = Customer("Horse");
+            bool refused = false;
+            async UniTaskVoid Early() => refused = !await OrderCounter.I.ReceiveCustomer(horse);
+            Early().Forget();
+            Assert.True(refused);
             Receive(play, horse);
 
             Assert.True(horse.CurrentCutscene.IsPlaying);
