@@ -74,7 +74,12 @@ namespace Example
         /// <summary>Detaches this host from the engine's output.</summary>
         public void Detach() => Engine.Output -= Print;
 
-        public void Boot(string firstScene = "Bootstrap") => Engine.Boot(typeof(SceneFlow).Assembly, firstScene);
+        /// <summary>Starts the game from a fixed random seed, so the same input plays the same game.</summary>
+        public void Boot(string firstScene = "Bootstrap")
+        {
+            UnityEngine.Random.InitState(0);
+            Engine.Boot(typeof(SceneFlow).Assembly, firstScene);
+        }
 
         /// <summary>Runs one input line: keys for one frame, "hold KEYS SECONDS" or "wait SECONDS".</summary>
         public void Run(string line)
