@@ -160,7 +160,7 @@ public class Anvil : Singleton<Anvil>, IInteractable
         return true;
     }
 
-    private static Dictionary<Item, int> GetIngredientTotals(CraftRecipe recipe)
+    internal static Dictionary<Item, int> GetIngredientTotals(CraftRecipe recipe)
     {
         Dictionary<Item, int> requirements = new Dictionary<Item, int>();
 
@@ -173,7 +173,7 @@ public class Anvil : Singleton<Anvil>, IInteractable
         return requirements;
     }
 
-    private static void RestoreIngredients(Dictionary<Item, List<ItemQualityData>> ingredients)
+    internal static void RestoreIngredients(Dictionary<Item, List<ItemQualityData>> ingredients)
     {
         foreach (KeyValuePair<Item, List<ItemQualityData>> ingredient in ingredients)
             Storage.I.TryAdd(ingredient.Key, (IReadOnlyList<ItemQualityData>)ingredient.Value);

@@ -5,7 +5,8 @@ using UnityEngine;
 /// <summary>
 /// A forge station's storage work: it holds its recipes, takes a recipe's ingredients from storage
 /// when a craft starts and stays busy until CompleteCraft puts the result, with its quality, into
-/// storage. The minigame that decides the quality runs in the station's window.
+/// storage, counting and putting back ingredients with the anvil's helpers. The minigame that
+/// decides the quality runs in the station's window.
 /// </summary>
 public abstract class ForgeStation : MonoBehaviour, IInteractable
 {
@@ -38,7 +39,7 @@ public abstract class ForgeStation : MonoBehaviour, IInteractable
                 return false;
         }
 
-        foreach (KeyValuePair<Item, int> requirement in GetIngredientTotals(recipe))
+        foreach (KeyValuePair<Item, int> requirement in Anvil.GetIngredientTotals(recipe))
         {
             if (!Storage.I.Has(requirement.Key, requirement.Value))
                 return false;
@@ -59,11 +60,11 @@ public abstract class ForgeStation : MonoBehaviour, IInteractable
         Dictionary<Item, List<ItemQualityData>> removed = new Dictionary<Item, List<ItemQualityData>>();
         ItemQualityData ingredientQuality = default;
 
-        foreach (KeyValuePair<Item, int> requirement in GetIngredientTotals(recipe))
+        foreach (KeyValuePair<Item, int> requirement in Anvil.GetIngredientTotals(recipe))
         {
             if (!Storage.I.TryRemove(requirement.Key, requirement.Value, out List<ItemQualityData> qualities))
             {
-                RestoreIngredients(removed);
+                Anvil.RestoreIngredients(removed);
                 return false;
             }
 
@@ -73,7 +74,7 @@ public abstract class ForgeStation : MonoBehaviour, IInteractable
 
         if (!Storage.I.CanAdd(recipe.Result, 1))
         {
-            RestoreIngredients(removed);
+            Anvil.RestoreIngredients(removed);
             return false;
         }
 
@@ -103,24 +104,5 @@ public abstract class ForgeStation : MonoBehaviour, IInteractable
             OrderSystem.I.OnItemCrafted(completedRecipe.Result, completedRecipe, qualityScore);
 
         return true;
-    }
-
-    private static Dictionary<Item, int> GetIngredientTotals(CraftRecipe recipe)
-    {
-        Dictionary<Item, int> totals = new Dictionary<Item, int>();
-
-        foreach (RecipeIngredient ingredient in recipe.Ingredients)
-        {
-            totals.TryGetValue(ingredient.Item, out int amount);
-            totals[ingredient.Item] = amount + ingredient.Amount;
-        }
-
-        return totals;
-    }
-
-    private static void RestoreIngredients(Dictionary<Item, List<ItemQualityData>> ingredients)
-    {
-        foreach (KeyValuePair<Item, List<ItemQualityData>> ingredient in ingredients)
-            Storage.I.TryAdd(ingredient.Key, (IReadOnlyList<ItemQualityData>)ingredient.Value);
     }
 }
