@@ -203,12 +203,14 @@ public abstract class ItemStorage<T> : SingletonMono<T> where T : ItemStorage<T>
 
     public void TransferAllTo<TTarget>(TTarget target) where TTarget : ItemStorage<TTarget>
     {
-        // Moves whole stacks with their qualities; a stack the target cannot take stays here.
+        // Moves whole stacks with their qualities; a stack the target cannot take stays here. The
+        // stack leaves before the target takes it, so a recount on the target's change sees it once.
         for (int i = stacks.Count - 1; i >= 0; i--)
         {
             var s = stacks[i];
-            if (target.TryAdd(s.item, s.CopyQualities()))
-                stacks.RemoveAt(i);
+            stacks.RemoveAt(i);
+            if (!target.TryAdd(s.item, s.CopyQualities()))
+                stacks.Insert(i, s);
         }
         OnChanged();
     }

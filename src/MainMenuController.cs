@@ -27,8 +27,10 @@ public sealed class MainMenuController : MonoBehaviour
     [SerializeField] private GameObject mainPanel;
     [SerializeField] private Button playButton;
     [SerializeField] private Button settingsButton;
+    [SerializeField] private Button controlsButton;
     [SerializeField] private Button quitButton;
     [SerializeField] private AudioSettingsMenu audioSettings;
+    [SerializeField] private ControlsMenu controlsMenu;
     [SerializeField] private GameObject gamePad;
     [SerializeField] private GameObject pressAnyButton;
 
@@ -60,6 +62,7 @@ public sealed class MainMenuController : MonoBehaviour
     {
         playButton.onClick.AddListener(Play);
         settingsButton.onClick.AddListener(OpenSettings);
+        controlsButton.onClick.AddListener(OpenControls);
         quitButton.onClick.AddListener(Quit);
         mainPanelGroup = GetOrAddCanvasGroup(mainPanel);
         settingsPanelGroup = GetOrAddCanvasGroup(audioSettings.gameObject);
@@ -104,6 +107,7 @@ public sealed class MainMenuController : MonoBehaviour
     {
         playButton.onClick.RemoveListener(Play);
         settingsButton.onClick.RemoveListener(OpenSettings);
+        controlsButton.onClick.RemoveListener(OpenControls);
         quitButton.onClick.RemoveListener(Quit);
     }
 
@@ -304,6 +308,22 @@ public sealed class MainMenuController : MonoBehaviour
         SetGroupState(mainPanelGroup, 0f, false);
         SetGroupState(settingsPanelGroup, 1f, false);
         settingsTransition = StartCoroutine(AnimateSettingsTransition(opening: false));
+    }
+
+    private void OpenControls()
+    {
+        SetGroupState(mainPanelGroup, 1f, false);
+        mainPanel.SetActive(false);
+        controlsMenu.Show(CloseControls);
+    }
+
+    /// <summary>Back from the controls screen: the main panel returns with the focus on its button.</summary>
+    private void CloseControls()
+    {
+        controlsMenu.Hide();
+        mainPanel.SetActive(true);
+        SetGroupState(mainPanelGroup, 1f, true);
+        EventSystem.current?.SetSelectedGameObject(controlsButton.gameObject);
     }
 
     private IEnumerator AnimateSettingsTransition(bool opening)

@@ -91,8 +91,10 @@ public sealed class OvenUI : Singleton<OvenUI>, ICraftUIClient
             return;
 
         // Held state is sampled once per frame and drives both the start gate and continuous
-        // pumping, so one key press can start smelting and pump.
-        bool interactionHeld = InputS.IsPrimaryActionHeld();
+        // pumping, so one key press can start smelting and pump. Confirm pumps too, as the pump
+        // button's label shows; the Confirm that started the craft is held back by the release
+        // gate below.
+        bool interactionHeld = InputS.IsPrimaryActionHeld() || InputS.IsConfirmInputActive();
 
         // Before smelting begins the heat simulation is not advanced; the player must first
         // release the key used to open the oven, then press it again.

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using Core.Infrastructure.Foundation;
 using Cysharp.Threading.Tasks;
+using GamePlay;
 using UnityEngine;
 
 /// <summary>
@@ -59,6 +60,39 @@ public class RegularOrderManager : Singleton<RegularOrderManager>
         TrySpawnOrderNow(unlocked[Random.Range(0, unlocked.Count)]);
     }
 
+    /// <summary>
+    /// A customer whose order starts from a piece rather than a material from the mine (a blade to
+    /// sharpen) brings it: it goes into storage when the offer is accepted, and the offer is refused
+    /// while storage has no room for it.
+    /// </summary>
+    private static bool TryAccept(CraftOrder order)
+    {
+        IReadOnlyList<CraftRecipe> steps = order.Production != null ? order.Production.Steps : null;
+        RecipeIngredient brought = null;
+        if (steps != null && steps.Count > 0 && steps[0] != null)
+        {
+            foreach (RecipeIngredient ingredient in steps[0].Ingredients)
+            {
+                if (ingredient.Item != null && ingredient.Item.Type == ItemType.Parts)
+                {
+                    brought = ingredient;
+                    break;
+                }
+            }
+        }
+
+        if (brought != null && (Storage.I == null || !Storage.I.TryAdd(brought.Item, brought.Amount)))
+            return false;
+
+        if (OrderSystem.I.TryStartOrder(order, OrderType.Regular))
+            return true;
+
+        // Only the piece this customer handed over is taken back.
+        if (brought != null)
+            Storage.I.TryRemove(brought.Item, brought.Amount);
+        return false;
+    }
+
     private async UniTaskVoid Serve(AbstractCharacter customer, CustomerOrderRequest offer)
     {
         try
@@ -66,11 +100,13 @@ public class RegularOrderManager : Singleton<RegularOrderManager>
             if (!await OrderCounter.I.ReceiveCustomer(customer))
                 return;
 
-            await UniTask.WaitUntil(() => OrderCounter.I.IsServing, PlayerLoopTiming.Update, destroyCancellationToken);
+            // The offer never opens over a story dialogue or cutscene that blocks the player.
+            await UniTask.WaitUntil(() => OrderCounter.I.IsServing && !PlayerInputController.I.IsInputBlocked,
+                                    PlayerLoopTiming.Update, destroyCancellationToken);
             var answer = new UniTaskCompletionSource<bool>();
             RegularOrderOfferUI.I.Show(
                 offer,
-                () => OrderSystem.I.TryStartOrder(offer.Order, OrderType.Regular) && answer.TrySetResult(true),
+                () => TryAccept(offer.Order) && answer.TrySetResult(true),
                 () => answer.TrySetResult(false),
                 () => answer.TrySetResult(false));
 

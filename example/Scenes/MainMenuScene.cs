@@ -5,7 +5,7 @@ using static Example.Build;
 
 namespace Example
 {
-    /// <summary>The main menu: the prompt, Play / Settings / Quit, the audio settings panel, the controls panel.</summary>
+    /// <summary>The main menu: the prompt, Play / Settings / Controls / Quit, the audio settings panel, the controls panel.</summary>
     public static class MainMenuScene
     {
         public static void Build(Scene scene)
@@ -19,20 +19,23 @@ namespace Example
             GameObject panel = Ui("MainPanel", root);
             Button play = Button(panel.transform, "PlayButton", "Играть", new Vector2(0f, 100f));
             Button settings = Button(panel.transform, "SettingsButton", "Настройки", new Vector2(0f, 0f));
-            Button quit = Button(panel.transform, "QuitButton", "Выход", new Vector2(0f, -100f));
+            Button controlsButton = Button(panel.transform, "ControlsButton", "Управление", new Vector2(0f, -100f));
+            Button quit = Button(panel.transform, "QuitButton", "Выход", new Vector2(0f, -200f));
 
             Text(root, "PressAnyButton", "Нажмите любую кнопку", new Vector2(0f, -300f));
             GameObject gamePad = Ui("GamePad", root, new Vector2(0f, -420f));
 
             AudioSettingsMenu audioSettings = BuildAudioSettings(root);
-            BuildControlsMenu(root);
+            ControlsMenu controls = BuildControlsMenu(root);
 
             var menu = Add<MainMenuController>(canvas.gameObject);
             Set(menu, "mainPanel", panel);
             Set(menu, "playButton", play);
             Set(menu, "settingsButton", settings);
+            Set(menu, "controlsButton", controlsButton);
             Set(menu, "quitButton", quit);
             Set(menu, "audioSettings", audioSettings);
+            Set(menu, "controlsMenu", controls);
             Set(menu, "gamePad", gamePad);
             Set(menu, "mainMenuAnimation", animation);
         }
@@ -62,13 +65,16 @@ namespace Example
             return menu;
         }
 
-        static void BuildControlsMenu(Transform root)
+        static ControlsMenu BuildControlsMenu(Transform root)
         {
             GameObject panel = Ui("ControlsMenu", root);
             var controls = Add<ControlsMenu>(panel);
             Text(panel.transform, "Title", "Управление", new Vector2(0f, 300f));
+            // The picture of the controls is art: a blank placeholder image.
+            Add<Image>(Ui("ControlsPicture", panel.transform));
             Set(controls, "backButton", Button(panel.transform, "BackButton", "Назад", new Vector2(0f, -300f)));
             panel.SetActive(false);
+            return controls;
         }
     }
 }

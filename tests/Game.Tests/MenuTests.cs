@@ -2,6 +2,7 @@ using System.IO;
 using System.Linq;
 using UnityEngine;
 using UnityEngine.Audio;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Xunit;
@@ -121,29 +122,29 @@ namespace Game.Tests
 
             play.Press("downArrow");
             play.Press("downArrow");
+            play.Press("downArrow");
             play.Press("enter");
 
             Assert.True(play.Host.Quit);
         }
 
         [Fact]
-        public void ControlsMenuBackCallsItsCallbackAndHideClosesIt()
+        public void TheControlsButtonShowsTheControlsAndBackReturnsToIt()
         {
             using var play = new Play();
-            play.Wait(0.2f);
+            OpenMainPanel(play);
             var controls = play.Find<ControlsMenu>();
-            int backs = 0;
 
-            controls.Show(() => backs++);
-            play.Wait(0.1f);
-            play.Press("escape");
+            play.Press("downArrow");
+            play.Press("downArrow");
             play.Press("enter");
-            controls.Hide();
-            play.Press("escape");
+            Assert.True(controls.gameObject.activeSelf);
+            Assert.True(play.Printed("[text] Title: Управление"));
 
-            Assert.Equal(2, backs);
+            play.Press("escape");
             Assert.False(controls.gameObject.activeSelf);
             Assert.False(UIKeyboardNavigation.HasOpenScope);
+            Assert.Equal("ControlsButton", EventSystem.current.currentSelectedGameObject.name);
         }
 
         [Fact]

@@ -117,16 +117,19 @@ namespace Game.Tests
         {
             using var play = AtTheShaft();
             Item coal = Resources.Load<Item>("Items/Coal");
+            OrderSystem.I.TryStartOrder(Resources.Load<CraftOrder>("Orders/Horseshoes"), OrderType.Regular);
             GoDown(play);
-            Inventory.I.TryAdd(coal, 2);
+            Inventory.I.TryAdd(coal, 1);
             GoUp(play);
 
             Assert.True(play.Printed("[text] RunDepthValue: 9 м"));
             Assert.True(play.Printed("[text] NewRecordLabel: НОВЫЙ РЕКОРД!"));
-            Assert.True(play.Printed("[text] Count: x2"));
+            Assert.True(play.Printed("[text] Count: x1"));
             play.Press("enter");
-            Assert.Equal(2, Storage.I.GetAmount(coal));
+            Assert.Equal(1, Storage.I.GetAmount(coal));
             Assert.Empty(Inventory.I.Stacks);
+            // The order counted the moved coal once: 1 of the 2 it needs.
+            Assert.Equal(1, OrderSystem.I.CurrentOrder.Objectives.First(o => o.Item == coal).Progress);
 
             CharacterMain.I.transform.position = new Vector3(0.5f, -5f, 0f);
             play.Wait(0.5f);
@@ -135,6 +138,14 @@ namespace Game.Tests
             Assert.Equal("ЗАКРЫТЬ", Play.Get<TMP_Text>(summary, "textCloseButton").text);
             Assert.False(Play.Get<GameObject>(summary, "newRecordBadge").activeSelf);
             Assert.Equal("9 м", Play.Get<TMP_Text>(summary, "maxDepthValue").text);
+
+            // A stack storage has no room for stays in the bag.
+            Item sword = Resources.Load<Item>("Items/DullSword");
+            while (Storage.I.CanAdd(sword))
+                Storage.I.TryAdd(sword);
+            Inventory.I.TryAdd(sword, 1);
+            Inventory.I.TransferAllTo(Storage.I);
+            Assert.Equal(1, Inventory.I.GetAmount(sword));
         }
     
         [Fact]

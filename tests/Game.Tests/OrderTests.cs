@@ -155,12 +155,43 @@ namespace Game.Tests
             Assert.Null(OrderSystem.I.CurrentOrder);
             Assert.False(RegularOrderManager.I.HasActiveOrder(order));
             Assert.True(RegularOrderManager.I.TrySpawnOrderNow(order));
+            // The offer waits while a dialogue or cutscene blocks the player.
+            PlayerInputController.I.SetBlockInput(true);
             play.Wait(6f);
+            Assert.False(RegularOrderOfferUI.I.IsVisible);
+            PlayerInputController.I.SetBlockInput(false);
+            play.Wait(0.2f);
             play.Press("enter");
             Assert.Equal(OrderType.Regular, OrderSystem.I.CurrentOrder.Type);
             Storage.I.TryAdd(Item("Horseshoe"), 1);
             play.Wait(0.5f);
             Assert.Equal(30, ForgeManager.I.Money);
+        }
+
+        [Fact]
+        public void ARegularSharpeningCustomerBringsTheBladeOnceStorageHasRoom()
+        {
+            using var play = AtTheCounter();
+            OrderCounter.I.OpenForTutorial();
+            Item sword = Item("DullSword");
+            while (Storage.I.CanAdd(sword))
+                Storage.I.TryAdd(sword);
+            int swords = Storage.I.GetAmount(sword);
+            Assert.True(RegularOrderManager.I.TrySpawnOrderNow(Order("Sword")));
+            play.Wait(6f);
+
+            play.Press("enter");
+            Assert.True(RegularOrderOfferUI.I.IsVisible);
+            Assert.Null(OrderSystem.I.CurrentOrder);
+            Storage.I.TryRemove(sword, swords);
+            play.Press("enter");
+            Assert.Equal(1, Storage.I.GetAmount(sword));
+            Assert.True(play.Printed("[text] Amount: 1/1"));
+
+            Storage.I.TryAdd(Item("SharpenedSword"), 1);
+            play.Wait(0.5f);
+            Assert.Null(OrderSystem.I.CurrentOrder);
+            Assert.True(ForgeManager.I.Money > 0);
         }
 
         [Fact]

@@ -84,7 +84,9 @@ namespace Game.Tests
         public void StartingTakesTheIngredientsAndTheBellowsHeatUntilCoolingOrOverheatingCountsAsMistakes()
         {
             using var play = AtOven(iron: 2, coal: 1);
-            Keys(play, "e", "enter");
+            Keys(play, "e");
+            // The Enter that starts the smelt, held on, neither begins nor pumps it.
+            play.Hold(1f, "enter");
             Assert.True(Oven.IsBusy);
             Assert.Equal(1, Storage.I.GetAmount(Item("Iron")));
             Assert.Equal(0, Storage.I.GetAmount(Item("Coal")));
@@ -97,7 +99,8 @@ namespace Game.Tests
             Keys(play, "e");
             Assert.True(play.Printed("[text] SmeltingStatus: ЗАЖМИТЕ КНОПКУ ДЛЯ РАЗОГРЕВА"));
 
-            play.Hold(1.5f, "e");
+            // Enter pumps as E does, as the pump button shows.
+            play.Hold(1.5f, "enter");
             Assert.Equal(OvenHeatZone.Safe, OvenUI.I.State.Zone);
             Assert.True(play.Printed("[sound] OvenPump"));
             Assert.True(play.Printed("[text] SmeltingStatus: РАБОЧАЯ ТЕМПЕРАТУРА — удерживайте жар"));
