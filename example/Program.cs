@@ -10,7 +10,8 @@ namespace Example
     /// <summary>
     /// The start: does the engine's part for the game. Each line on standard input is a key press
     /// for one frame (control names as the input system names them, several on one line pressed
-    /// together), "hold KEY... SECONDS" or "wait SECONDS". Prints what a player would see.
+    /// together), "hold KEY... SECONDS", "wait SECONDS" or "click NAME" (a pointer click on the
+    /// button of that name). Prints what a player would see.
     /// </summary>
     public static class Program
     {
@@ -81,7 +82,7 @@ namespace Example
             Engine.Boot(typeof(SceneFlow).Assembly, firstScene);
         }
 
-        /// <summary>Runs one input line: keys for one frame, "hold KEYS SECONDS" or "wait SECONDS".</summary>
+        /// <summary>Runs one input line: keys for one frame, "hold KEYS SECONDS", "wait SECONDS" or "click NAME".</summary>
         public void Run(string line)
         {
             string[] words = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
@@ -94,6 +95,10 @@ namespace Example
             {
                 case "wait":
                     Frames(Seconds(words, 1), Array.Empty<string>());
+                    break;
+                case "click":
+                    UnityEngine.EventSystems.EventSystem.Click(string.Join(" ", words.Skip(1)));
+                    Frames(2, Array.Empty<string>());
                     break;
                 case "hold":
                     Frames(Seconds(words, words.Length - 1), words.Skip(1).Take(words.Length - 2).ToArray());

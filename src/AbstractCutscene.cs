@@ -35,8 +35,7 @@ public abstract class AbstractCutscene : MonoBehaviour
 
     private void Start()
     {
-        // A level opened straight from the editor, not from the menu, skips the story.
-        if (playInNewGame && Bootstrap.TargetScene != GameScene.LevelGame)
+        if (playInNewGame)
             PlayAfterPrevious().Forget();
     }
 

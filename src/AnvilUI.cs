@@ -17,7 +17,6 @@ public sealed class AnvilUI : ForgeMinigameUI<AnvilUI, Anvil>
 
     private AnvilMinigameState state;
 
-    public AnvilMinigameState State => state;
     public override string WindowTitle => "НАКОВАЛЬНЯ";
     public override string WindowSubtitle => "Выберите изделие и возьмите металл из хранилища";
     public override string ReadyStatusText => "Бейте E или Space, когда маркер в золотой цели";

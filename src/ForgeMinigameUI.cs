@@ -44,11 +44,6 @@ public abstract class ForgeMinigameUI<TSelf, TStation> : Singleton<TSelf>, ICraf
     /// </summary>
     public abstract string ReadyStatusText { get; }
     public abstract string StartButtonText { get; }
-    /// <summary>
-    /// True from a recipe's start until its results are closed.
-    /// </summary>
-    public bool IsPlaying => isPlaying;
-
     protected TStation Station => station;
     /// <summary>
     /// The primary action held, once the press that started the run has been let go.

@@ -39,10 +39,6 @@ public class GameModeController : SingletonMono<GameModeController>
             return;
 
         UpdateDepth(player);
-
-        // Without a pointer the SOS button is reached with the cancel key while no window is open.
-        if (!PlayerInputController.I.IsInputBlocked && !UIKeyboardNavigation.HasOpenScope && InputS.ConsumeCancelPressed())
-            Singleton<HUD>.I.OpenMineRescueConfirmation();
     }
 
     /// <summary>

@@ -13,7 +13,6 @@ public sealed class GrindstoneUI : ForgeMinigameUI<GrindstoneUI, Grindstone>
 
     private GrindstoneMinigameState state;
 
-    public GrindstoneMinigameState State => state;
     public override string WindowTitle => "ТОЧИЛЬНЫЙ КРУГ";
     public override string WindowSubtitle => "Выберите клинок из хранилища";
     public override string ReadyStatusText => "Держите E или Space в зелёном, отпускайте в красном";

@@ -1,16 +1,14 @@
 using UnityEngine;
 
 /// <summary>
-/// Hit points of the player or an enemy. At zero the owner is dead; an enemy may be removed then.
+/// Hit points of the player or an enemy. At zero the owner is dead.
 /// </summary>
 public class Health : MonoBehaviour
 {
     [SerializeField, Min(1)] private int maxHealth = 3;
-    [SerializeField] private bool destroyOnDeath;
 
     private int current;
 
-    public int Current => current;
     public bool IsDead => current <= 0;
 
     private void Awake()
@@ -27,11 +25,6 @@ public class Health : MonoBehaviour
             return false;
 
         current = Mathf.Max(0, current - amount);
-        Debug.Log($"{name}: здоровье {current}/{maxHealth}");
-
-        if (IsDead && destroyOnDeath)
-            Destroy(gameObject);
-
         return true;
     }
 }

@@ -27,7 +27,6 @@ public sealed class WorkbenchMinigameState
 
     public float Duration { get; }
     public float Progress { get; private set; }
-    public float ProgressNormalized => Progress / Duration;
     public float Marker { get; private set; }
     public float AreaCenter { get; private set; }
     public float AreaWidth { get; }

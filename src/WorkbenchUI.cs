@@ -14,7 +14,6 @@ public sealed class WorkbenchUI : ForgeMinigameUI<WorkbenchUI, Workbench>
     private WorkbenchMinigameState state;
     private bool tensionPlaying;
 
-    public WorkbenchMinigameState State => state;
     public override string WindowTitle => "ВЕРСТАК";
     public override string WindowSubtitle => "Выберите изделие и возьмите детали из хранилища";
     public override string ReadyStatusText => "Держите маркер в золотой области стрелками влево и вправо";

@@ -19,7 +19,7 @@ namespace Example
             GameObject oven = Go("Oven", forgeBuildings, OvenPosition);
             Trigger(oven, Vector2.one);
             var station = Add<Oven>(oven);
-            Set(station, "recipes", new List<CraftRecipe> { Resources.Load<CraftRecipe>("Recipes/IronIngot"), Resources.Load<CraftRecipe>("Recipes/SteelIngot") });
+            Set(station, "recipes", new List<CraftRecipe> { Resources.Load<CraftRecipe>("Recipes/IronIngot") });
             Set(station, "minigameSettings", Resources.Load<OvenMinigameSettings>("Settings/OvenMinigame"));
 
             BuildCraftUi(canvas);

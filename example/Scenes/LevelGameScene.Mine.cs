@@ -16,7 +16,7 @@ namespace Example
             Add<SpriteRenderer>(slime).sprite = Resources.Load<Sprite>("Sprites/Slime");
             Add<Rigidbody2D>(slime).gravityScale = 3f;
             Add<BoxCollider2D>(slime).size = new Vector2(0.6f, 0.5f);
-            Set(Set(Add<Health>(slime), "maxHealth", 2), "destroyOnDeath", true);
+            Set(Add<Health>(slime), "maxHealth", 2);
             Add<SlimeEnemy>(slime);
         }
     }

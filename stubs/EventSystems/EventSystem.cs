@@ -1,6 +1,7 @@
 // Stand-in for UnityEngine.EventSystems.EventSystem with the Input System's UI input module (Unity UI
 // package): keeps the selected object; arrow keys, the d-pad and the left stick move the selection,
-// Enter, numpad Enter and the gamepad's south button submit it.
+// Enter, numpad Enter and the gamepad's south button submit it; a pointer click the host queues lands
+// on the button of that name.
 using System;
 using System.Collections.Generic;
 using UnityEngine.InputSystem;
@@ -24,7 +25,13 @@ namespace UnityEngine.EventSystems
         /// <summary>The enabled, live EventSystem (the first enabled one if there are several).</summary>
         public static EventSystem current => s_Enabled.Count > 0 ? s_Enabled[0] : null;
 
+        /// <summary>The name of the button the host's pointer clicks in the next frame.</summary>
+        static string s_PendingClick;
+
         public GameObject currentSelectedGameObject => _selected;
+
+        /// <summary>Queues a pointer click for the next frame on the active, interactable button of that name.</summary>
+        public static void Click(string buttonName) => s_PendingClick = buttonName;
 
         public void SetSelectedGameObject(GameObject selected) => _selected = selected;
 
@@ -37,6 +44,14 @@ namespace UnityEngine.EventSystems
             if (current != this)
                 return;
             ProcessMove();
+            if (s_PendingClick != null)
+            {
+                // A click on a button does what Submit does: it fires onClick.
+                Selectable clicked = Selectable.FindClickable(s_PendingClick);
+                s_PendingClick = null;
+                if (clicked != null)
+                    StandIn.Engine.Guard(clicked.OnSubmit);
+            }
             if (SubmitPressed())
             {
                 Selectable selectable = SelectedSelectable();

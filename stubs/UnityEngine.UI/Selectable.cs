@@ -96,6 +96,10 @@ namespace UnityEngine.UI
                 system.SetSelectedGameObject(gameObject);
         }
 
+        /// <summary>The enabled, active and interactable Selectable of that name, or null.</summary>
+        internal static Selectable FindClickable(string name) =>
+            s_Enabled.Find(s => s.name == name && s.isActiveAndEnabled && s.IsInteractable());
+
         void OnEnable() => s_Enabled.Add(this);
 
         void OnDisable() => s_Enabled.Remove(this);

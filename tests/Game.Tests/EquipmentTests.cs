@@ -19,41 +19,32 @@ namespace Game.Tests
             return play;
         }
 
-        static void Keys(Play play, params string[] keys)
-        {
-            foreach (string key in keys)
-            {
-                play.Press(key);
-                play.Wait(0.3f);
-            }
-        }
-
         static Building Building(string name) => Resources.Load<Building>("Buildings/" + name);
 
         [Fact]
         public void TheStandOffersTheShopAndUpgradesThatStayLockedUntilUnlocked()
         {
             using var play = AtStand(0);
-            Keys(play, "e");
+            play.Keys("e");
             Assert.True(ChoiceAction.I.IsOpen);
             Assert.True(play.Printed("[text] Action: Экипировка"));
             Assert.True(play.Printed("[text] Action: Улучшение"));
 
-            Keys(play, "leftArrow", "enter");
+            play.Keys("leftArrow", "enter");
             Assert.Equal(1, ChoiceAction.I.SelectedIndex);
             Assert.True(ChoiceAction.I.IsOpen);
             int mark = play.Mark();
             play.Press("escape");
-            Keys(play, "escape");
+            play.Keys("escape");
             Assert.False(ChoiceAction.I.IsOpen);
             Assert.Single(play.Since(mark), line => line.Contains("[sound] UISelect"));
             Assert.False(EquipmentUpgradeUI.I.IsOpen);
             Assert.False(PlayerInputController.I.IsInputBlocked);
 
             Object.FindFirstObjectByType<Equipment>().UnlockUpgrades();
-            Keys(play, "e", "rightArrow", "enter");
+            play.Keys("e", "rightArrow", "enter");
             Assert.True(EquipmentUpgradeUI.I.IsOpen);
-            Keys(play, "escape", "e", "enter");
+            play.Keys("escape", "e", "enter");
             Assert.True(EquipmentShopUI.I.IsOpen);
         }
 
@@ -61,16 +52,16 @@ namespace Game.Tests
         public void TheShopSellsMineBuildingsForMoneyAndRefusesWithoutIt()
         {
             using var play = AtStand(12);
-            Keys(play, "e", "enter");
+            play.Keys("e", "enter");
             Assert.True(play.Printed("[text] ItemPrice: 10 монет"));
             Assert.True(play.Printed("[text] DetailStatus: В ИНВЕНТАРЕ: 0"));
 
-            Keys(play, "enter");
+            play.Keys("enter");
             Assert.Equal(7, ForgeManager.I.Money);
             Assert.Equal(1, BuildingPlayer.I.GetAmount(Building("Ladder")));
             Assert.True(play.Printed("[text] ItemStatus: В СНАРЯЖЕНИИ: 1"));
 
-            Keys(play, "rightArrow", "enter");
+            play.Keys("rightArrow", "enter");
             Assert.Equal(7, ForgeManager.I.Money);
             Assert.Equal(0, BuildingPlayer.I.GetAmount(Building("Lamp")));
             Assert.True(play.Printed("[text] BuyButtonLabel: НЕДОСТУПНО"));
@@ -81,23 +72,23 @@ namespace Game.Tests
         {
             using var play = AtStand(2000, true);
             var miner = CharacterMain.I.GetComponent<PlayerMiner>();
-            Keys(play, "e", "rightArrow", "enter");
+            play.Keys("e", "rightArrow", "enter");
             Assert.True(play.Printed("[text] PickaxePrice: 100"));
             Assert.True(play.Printed("[text] LanternStat: ФОНАРЬ НЕ ПОЛУЧЕН"));
             Assert.True(play.Printed("[text] BackpackPrice: 120"));
 
-            Keys(play, "enter");
+            play.Keys("enter");
             Assert.Equal(2, miner.PickaxeLevel);
             Assert.Equal(1900, ForgeManager.I.Money);
             Assert.True(play.Printed("[text] UpgradeTitle: КИРКА"));
             Assert.True(play.Printed("[text] PickaxePrice: 350"));
-            Keys(play, "enter", "enter", "enter");
+            play.Keys("enter", "enter", "enter");
             Assert.Equal(4, miner.PickaxeLevel);
             Assert.Equal(550, ForgeManager.I.Money);
             Assert.True(play.Printed("[text] StartButtonLabel: МАКСИМУМ"));
 
             CharacterMain.I.GetComponent<PlayerLantern>().GiveLantern();
-            Keys(play, "downArrow", "enter", "downArrow", "enter");
+            play.Keys("downArrow", "enter", "downArrow", "enter");
             Assert.Equal(2, CharacterMain.I.GetComponent<PlayerLantern>().LanternLevel);
             Assert.Equal(4, Inventory.I.Capacity);
             Assert.Equal(550 - 80 - 120, ForgeManager.I.Money);
@@ -110,10 +101,10 @@ namespace Game.Tests
         {
             using var play = AtStand(100, true);
             var miner = CharacterMain.I.GetComponent<PlayerMiner>();
-            Keys(play, "e", "rightArrow", "enter");
+            play.Keys("e", "rightArrow", "enter");
             ForgeManager.I.MoneyChanged += () => miner.UpgradePickaxe(PlayerMiner.MaxPickaxeLevel);
             int mark = play.Mark();
-            Keys(play, "enter");
+            play.Keys("enter");
             Assert.Equal(100, ForgeManager.I.Money);
             Assert.DoesNotContain(play.Since(mark), line => line.Contains("[sound] Buy"));
         }

@@ -16,39 +16,28 @@ namespace Game.Tests
             return play;
         }
 
-        static Item Item(string name) => Resources.Load<Item>("Items/" + name);
-
         static Building Building(string name) => Resources.Load<Building>("Buildings/" + name);
 
         static Tilemap Buildings => GameObject.Find("Buildings").GetComponent<Tilemap>();
 
         static bool Built(string tile, int x) => Buildings.GetTile(new Vector3Int(x, 0, 0)) == Resources.Load<TileBase>("Tiles/" + tile);
 
-        static void Keys(Play play, params string[] keys)
-        {
-            foreach (string key in keys)
-            {
-                play.Press(key);
-                play.Wait(0.3f);
-            }
-        }
-
         /// <summary>At the drafting table with its window open on the decor: the candle, then the stool.</summary>
         static void OpenDecor(Play play)
         {
             CharacterMain.I.transform.position = new Vector3(3.5f, 0.46f, 0f);
             play.Wait(0.3f);
-            Keys(play, "e", "r");
+            play.Keys("e", "r");
         }
 
         /// <summary>Starts placing at x on the floor and confirms; a refused one is cancelled.</summary>
         static bool TryPlace(Play play, float x, string building)
         {
             BuildingSystem.I.BeginPlacement(Building(building), new Vector3(x, 0.5f, 0f), () => { });
-            Keys(play, "enter");
+            play.Keys("enter");
             bool placed = !BuildingSystem.I.IsPlacementMode;
             if (!placed)
-                Keys(play, "escape");
+                play.Keys("escape");
             return placed;
         }
 
@@ -56,21 +45,21 @@ namespace Game.Tests
         public void TheStorageWindowShowsTheGoodsByTabAndCloses()
         {
             using var play = InLevel();
-            Storage.I.TryAdd(Item("Coal"), 2, ItemQualityData.FromScore(0.95f));
-            Keys(play, "tab");
+            Storage.I.TryAdd(Play.Item("Coal"), 2, ItemQualityData.FromScore(0.95f));
+            play.Keys("tab");
             Assert.True(StorageUI.I.IsOpen);
             Assert.True(play.Printed("[text] Amount: 2"));
             Assert.True(play.Printed("[text] DetailTitle: Уголь"));
             Assert.True(play.Printed("КАЧЕСТВО:</color> ШЕДЕВР   <color=#B88A4A>КОЛИЧЕСТВО:</color> 2"));
 
             int mark = play.Mark();
-            Keys(play, "r");
+            play.Keys("r");
             Assert.DoesNotContain("[text] Amount: ", play.Since(mark));
-            Keys(play, "r");
+            play.Keys("r");
             Assert.Equal(2, Play.Get<int>(StorageUI.I, "tabIndex"));
             Assert.Equal("", Play.Get<System.Collections.Generic.List<UIScope>>(StorageUI.I, "slots")[0].Text("Amount").text);
 
-            Keys(play, "escape");
+            play.Keys("escape");
             Assert.False(StorageUI.I.IsOpen);
             Assert.False(PlayerInputController.I.IsInputBlocked);
         }
@@ -86,11 +75,11 @@ namespace Game.Tests
             Assert.True(play.Printed("[text] CostAmount: 0/1"));
             Assert.True(play.Printed("[text] StartButtonLabel: НЕДОСТУПНО"));
 
-            Keys(play, "enter");
+            play.Keys("enter");
             Assert.True(ConstructionUI.I.IsOpen);
             Assert.False(BuildingSystem.I.IsPlacementMode);
 
-            Keys(play, "rightArrow", "enter");
+            play.Keys("rightArrow", "enter");
             Assert.True(play.Printed("[text] StartButtonLabel: [Enter]  ПОСТРОИТЬ"));
             Assert.False(ConstructionUI.I.IsOpen);
             Assert.True(BuildingSystem.I.IsPlacementMode);
@@ -101,44 +90,27 @@ namespace Game.Tests
         {
             using var play = InLevel(50);
             OpenDecor(play);
-            Keys(play, "rightArrow", "enter", "enter");
+            play.Keys("rightArrow", "enter", "enter");
             Assert.True(BuildingSystem.I.IsPlacementMode);
             Assert.Equal(50, ForgeManager.I.Money);
 
-            Keys(play, "rightArrow", "enter");
+            play.Keys("rightArrow", "enter");
             Assert.False(BuildingSystem.I.IsPlacementMode);
             Assert.True(Built("Stool", 4));
             Assert.Equal(40, ForgeManager.I.Money);
             Assert.False(PlayerInputController.I.IsInputBlocked);
+            play.Keys("tab", "escape");
+            Assert.True(play.Printed("[text] Money: 40"));
 
-            Keys(play, "e", "rightArrow", "enter", "rightArrow", "enter");
+            play.Keys("e", "rightArrow", "enter", "rightArrow", "enter");
             Assert.True(BuildingSystem.I.IsPlacementMode);
             Assert.Equal(40, ForgeManager.I.Money);
-            Keys(play, "escape");
+            play.Keys("escape");
             Assert.False(BuildingSystem.I.IsPlacementMode);
             Assert.True(ConstructionUI.I.IsOpen);
 
-            Keys(play, "rightArrow", "enter", "rightArrow", "x");
+            play.Keys("rightArrow", "enter", "rightArrow", "x");
             Assert.False(Built("Stool", 4));
-        }
-
-        [Fact]
-        public void MoneyShownChangesWhenEarnedAndSpent()
-        {
-            using var play = InLevel();
-            CharacterMain.I.transform.position = new Vector3(9.2f, -9.55f, 0f);
-            play.Wait(0.3f);
-            Keys(play, "e");
-            play.Wait(1.5f);
-            Keys(play, "enter");
-            CharacterMain.I.transform.position = Example.LevelGameScene.PlayerStart;
-            play.Wait(0.3f);
-            Keys(play, "enter", "tab");
-            Assert.True(play.Printed("[text] Money: 50"));
-
-            BuildingMenu.I.Spend(Building("Stool"));
-            play.Wait(0.05f);
-            Assert.True(play.Printed("[text] Money: 40"));
         }
 
         [Fact]
@@ -153,9 +125,9 @@ namespace Game.Tests
             Assert.False(TryPlace(play, 0.5f, "Workbench"));
 
             BuildingSystem.I.BeginPlacement(workbench, new Vector3(19.5f, 0.5f, 0f));
-            Keys(play, "rightArrow");
+            play.Keys("rightArrow");
             Assert.Equal(new Vector3Int(19, 0, 0), Play.Get<Vector3Int>(BuildingSystem.I, "_placementCell"));
-            Keys(play, "enter");
+            play.Keys("enter");
             Assert.Equal(140, ForgeManager.I.Money);
         }
 
@@ -163,12 +135,12 @@ namespace Game.Tests
         public void ACandleOnAStoolMergesIntoOnePieceAndIsPaidFor()
         {
             using var play = InLevel(100);
-            Storage.I.TryAdd(Item("Coal"), 1);
+            Storage.I.TryAdd(Play.Item("Coal"), 1);
             Assert.True(TryPlace(play, 5.5f, "Stool"));
             Assert.True(TryPlace(play, 5.5f, "Candle"));
             Assert.True(Built("StoolWithCandle", 5));
             Assert.Equal(85, ForgeManager.I.Money);
-            Assert.Equal(0, Storage.I.GetAmount(Item("Coal")));
+            Assert.Equal(0, Storage.I.GetAmount(Play.Item("Coal")));
             Assert.False(TryPlace(play, 5.5f, "Stool"));
         }
 
@@ -184,11 +156,11 @@ namespace Game.Tests
             Assert.False(BuildingMenu.I.CanPurchaseForForge(grindstone));
             ForgeManager.I.Money = 60;
             Assert.False(BuildingMenu.I.CanPurchaseForForge(grindstone));
-            Storage.I.TryAdd(Item("Sandstone"), 2);
+            Storage.I.TryAdd(Play.Item("Sandstone"), 2);
             Assert.True(BuildingMenu.I.CanPurchaseForForge(grindstone));
             BuildingMenu.I.Spend(grindstone);
             Assert.Equal(10, ForgeManager.I.Money);
-            Assert.Equal(1, Storage.I.GetAmount(Item("Sandstone")));
+            Assert.Equal(1, Storage.I.GetAmount(Play.Item("Sandstone")));
 
             Assert.False(BuildingMenu.I.CanPurchaseForMine(grindstone));
             Assert.True(BuildingMenu.I.TryPurchaseForMine(ladder));
@@ -207,16 +179,16 @@ namespace Game.Tests
                 Example.Build.Set(item, "type", type);
                 Storage.I.TryAdd(item, 1);
             }
-            Storage.I.TryAdd(Item("Coal"), 1);
-            Storage.I.TryAdd(Item("Iron"), 1);
-            Keys(play, "tab");
+            Storage.I.TryAdd(Play.Item("Coal"), 1);
+            Storage.I.TryAdd(Play.Item("Iron"), 1);
+            play.Keys("tab");
             var entries = Play.Get<IList>(StorageUI.I, "entries");
             Assert.Equal(3, entries.Count);
-            Keys(play, "r");
+            play.Keys("r");
             Assert.Equal(2, entries.Count);
-            Keys(play, "r");
+            play.Keys("r");
             Assert.Single(entries);
-            Keys(play, "r");
+            play.Keys("r");
             Assert.Empty(entries);
         }
     }

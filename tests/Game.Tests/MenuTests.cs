@@ -25,6 +25,7 @@ namespace Game.Tests
             play.Wait(0.2f);
 
             Assert.True(SceneManager.GetSceneByName("Bootstrap").isLoaded);
+            Assert.Equal(GameScene.None, Bootstrap.TargetScene);
             Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
             Assert.True(play.Printed("[sound] MusicMainMenu"));
         }

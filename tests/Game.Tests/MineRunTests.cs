@@ -83,9 +83,9 @@ namespace Game.Tests
             play.Wait(3.2f);
 
             Assert.True(slime.transform.position.x > -2.2f);
-            Assert.Equal(2, CharacterMain.I.Health.Current);
+            Assert.Equal(2, Play.Get<int>(CharacterMain.I.Health, "current"));
             play.Hold(1.2f, "f", "a");
-            Assert.True(slime == null);
+            Assert.True(slime.GetComponent<Health>().IsDead);
 
             CharacterMain.I.Health.TakeDamage(2);
             float x = CharacterMain.I.transform.position.x;
@@ -101,7 +101,11 @@ namespace Game.Tests
             GoDown(play);
             Assert.True(play.Printed("[text] SosButtonLabel: SOS"));
 
+            // The SOS button is clicked with the pointer; the cancel key does nothing here.
             play.Press("escape");
+            Assert.False(play.Printed("[text] Question: Позвать Бородача на помощь?"));
+            play.Host.Run("click SosButton");
+            Assert.True(play.Printed("[text] Question: Позвать Бородача на помощь?"));
             play.Press("leftArrow");
             play.Press("enter");
             play.Wait(2f);

@@ -9,8 +9,6 @@ namespace Game.Tests
 {
     public class OrderTests
     {
-        static Item Item(string name) => Resources.Load<Item>("Items/" + name);
-
         static CraftOrder Order(string name) => Resources.Load<CraftOrder>("Orders/" + name);
 
         static AbstractCharacter Customer(string name) => GameObject.Find(name).GetComponent<AbstractCharacter>();
@@ -44,15 +42,6 @@ namespace Game.Tests
                 play.Wait(0.5f);
                 if (RegularOrderOfferUI.I.IsVisible)
                     return;
-                play.Press("enter");
-            }
-        }
-
-        static void Talk(Play play, int lines)
-        {
-            for (int i = 0; i < lines; i++)
-            {
-                play.Wait(0.5f);
                 play.Press("enter");
             }
         }
@@ -91,22 +80,22 @@ namespace Game.Tests
             Receive(play, Customer("Horse"));
             TalkUntilOffer(play);
             play.Press("enter");
-            Talk(play, 2);
-            Storage.I.TryAdd(Item("Coal"), 2);
-            Storage.I.TryAdd(Item("Iron"), 2);
+            play.Talk(2);
+            Storage.I.TryAdd(Play.Item("Coal"), 2);
+            Storage.I.TryAdd(Play.Item("Iron"), 2);
             play.Wait(1f);
 
             Assert.True(play.Printed("Загрузи <color=#F2C94C>железо и уголь</color> в печь"));
-            Talk(play, 2);
+            play.Talk(2);
             Assert.Single(Object.FindObjectsByType<TutorialObjectHighlight>(FindObjectsSortMode.None));
 
-            OrderObjective ingot = OrderSystem.I.CurrentOrder.Objectives.First(o => o.Item == Item("IronIngot"));
+            OrderObjective ingot = OrderSystem.I.CurrentOrder.Objectives.First(o => o.Item == Play.Item("IronIngot"));
             var recipe = Resources.Load<CraftRecipe>("Recipes/IronIngot");
-            Storage.I.TryAdd(Item("IronIngot"), 1);
-            OrderSystem.I.OnItemCrafted(Item("IronIngot"), recipe, 0.9f);
+            Storage.I.TryAdd(Play.Item("IronIngot"), 1);
+            OrderSystem.I.OnItemCrafted(Play.Item("IronIngot"), recipe, 0.9f);
             Assert.Equal(1, ingot.Progress);
-            Storage.I.TryRemove(Item("IronIngot"));
-            OrderSystem.I.OnItemCrafted(Item("IronIngot"), recipe, 0.9f);
+            Storage.I.TryRemove(Play.Item("IronIngot"));
+            OrderSystem.I.OnItemCrafted(Play.Item("IronIngot"), recipe, 0.9f);
             Assert.True(ingot.IsComplete);
         }
 
@@ -120,17 +109,17 @@ namespace Game.Tests
             TalkUntilOffer(play);
             play.Press("enter");
             play.Wait(0.5f);
-            Assert.Equal(1, Storage.I.GetAmount(Item("DullSword")));
+            Assert.Equal(1, Storage.I.GetAmount(Play.Item("DullSword")));
 
             int money = ForgeManager.I.Money;
-            Storage.I.TryAdd(Item("SharpenedSword"), 1, ItemQualityData.FromScore(0.3f));
+            Storage.I.TryAdd(Play.Item("SharpenedSword"), 1, ItemQualityData.FromScore(0.3f));
             play.Wait(0.5f);
             Assert.Null(OrderSystem.I.CurrentOrder);
-            Assert.Equal(0, Storage.I.GetAmount(Item("SharpenedSword")));
+            Assert.Equal(0, Storage.I.GetAmount(Play.Item("SharpenedSword")));
             Assert.Equal(money + 90, ForgeManager.I.Money);
             Assert.True(play.Printed("[sound] Sell"));
 
-            Talk(play, 12);
+            play.Talk(12);
             Assert.True(knight.CurrentCutscene.IsFinished);
             OrderCounter.I.ReleaseCustomer(knight).Forget();
             play.Wait(8f);
@@ -163,7 +152,7 @@ namespace Game.Tests
             play.Wait(0.2f);
             play.Press("enter");
             Assert.Equal(OrderType.Regular, OrderSystem.I.CurrentOrder.Type);
-            Storage.I.TryAdd(Item("Horseshoe"), 1);
+            Storage.I.TryAdd(Play.Item("Horseshoe"), 1);
             play.Wait(0.5f);
             Assert.Equal(30, ForgeManager.I.Money);
         }
@@ -173,7 +162,7 @@ namespace Game.Tests
         {
             using var play = AtTheCounter();
             OrderCounter.I.OpenForTutorial();
-            Item sword = Item("DullSword");
+            Item sword = Play.Item("DullSword");
             while (Storage.I.CanAdd(sword))
                 Storage.I.TryAdd(sword);
             int swords = Storage.I.GetAmount(sword);
@@ -188,7 +177,7 @@ namespace Game.Tests
             Assert.Equal(1, Storage.I.GetAmount(sword));
             Assert.True(play.Printed("[text] Amount: 1/1"));
 
-            Storage.I.TryAdd(Item("SharpenedSword"), 1);
+            Storage.I.TryAdd(Play.Item("SharpenedSword"), 1);
             play.Wait(0.5f);
             Assert.Null(OrderSystem.I.CurrentOrder);
             Assert.True(ForgeManager.I.Money > 0);
@@ -206,9 +195,9 @@ namespace Game.Tests
                 Receive(play, customer);
                 TalkUntilOffer(play);
                 play.Press("enter");
-                Talk(play, 6);
-                Storage.I.TryAdd(Item(goods), amount);
-                Talk(play, 14);
+                play.Talk(6);
+                Storage.I.TryAdd(Play.Item(goods), amount);
+                play.Talk(14);
 
                 Assert.True(customer.CurrentCutscene.IsFinished, name);
                 Assert.True(ForgeManager.I.Money > 0, name);
@@ -229,7 +218,7 @@ namespace Game.Tests
         {
             using var play = new Play("LevelGame");
             CraftOrder axe = Order("Axe");
-            var owned = new Dictionary<Item, int> { [Item("IronIngot")] = 1, [Item("Coal")] = 5 };
+            var owned = new Dictionary<Item, int> { [Play.Item("IronIngot")] = 1, [Play.Item("Coal")] = 5 };
 
             ProductionPlan plan = ProductionPlanner.Build(axe.Production, axe.Result, 2, item => owned.TryGetValue(item, out int n) ? n : 0);
 

@@ -7,8 +7,6 @@ namespace Game.Tests
 {
     public class OvenTests
     {
-        static Item Item(string name) => Resources.Load<Item>("Items/" + name);
-
         static OvenMinigameSettings Settings => Resources.Load<OvenMinigameSettings>("Settings/OvenMinigame");
 
         static Oven Oven => Object.FindFirstObjectByType<Oven>();
@@ -18,28 +16,19 @@ namespace Game.Tests
         {
             var play = new Play("LevelGame");
             play.Wait(0.5f);
-            Storage.I.TryAdd(Item("Iron"), iron);
-            Storage.I.TryAdd(Item("Coal"), coal);
+            Storage.I.TryAdd(Play.Item("Iron"), iron);
+            Storage.I.TryAdd(Play.Item("Coal"), coal);
             CharacterMain.I.transform.position = Example.LevelGameScene.OvenPosition - new Vector3(0f, 0.04f, 0f);
             play.Wait(0.3f);
             return play;
         }
 
-        static void Keys(Play play, params string[] keys)
-        {
-            foreach (string key in keys)
-            {
-                play.Press(key);
-                play.Wait(0.4f);
-            }
-        }
-
         /// <summary>Opens the oven and starts its first recipe, the iron ingot, then presses to begin.</summary>
         static void StartIronIngot(Play play)
         {
-            Keys(play, "e", "enter");
+            play.Keys("e", "enter");
             play.Wait(0.3f);
-            Keys(play, "e");
+            play.Keys("e");
         }
 
         /// <summary>Pumps in short strokes, as a careful player does, until the smelt is done.</summary>
@@ -59,7 +48,7 @@ namespace Game.Tests
         public void TheCraftWindowShowsTheRecipesWithWhatIsOwnedAndRefusesWhatCannotBeMade()
         {
             using var play = AtOven(iron: 1);
-            Keys(play, "e");
+            play.Keys("e");
             Assert.True(CraftUI.I.IsOpenFor(OvenUI.I));
             Assert.True(play.Printed("[text] CraftTitle: ПЛАВИЛЬНАЯ ПЕЧЬ"));
             Assert.True(play.Printed("[text] ResultTitle: Железный слиток"));
@@ -67,14 +56,11 @@ namespace Game.Tests
             Assert.True(play.Printed("[text] Count: 0/1"));
             Assert.True(play.Printed("[text] StartButtonLabel: [Enter]  НЕДОСТУПНО"));
 
-            Keys(play, "rightArrow");
-            Assert.Equal("Стальной слиток", Play.Get<CraftRecipe>(CraftUI.I, "selectedRecipe").Result.Title);
-            Keys(play, "leftArrow", "enter");
-            Assert.Equal("Железный слиток", Play.Get<CraftRecipe>(CraftUI.I, "selectedRecipe").Result.Title);
+            play.Keys("enter");
             Assert.False(Oven.IsBusy);
-            Assert.Equal(1, Storage.I.GetAmount(Item("Iron")));
+            Assert.Equal(1, Storage.I.GetAmount(Play.Item("Iron")));
 
-            Keys(play, "escape");
+            play.Keys("escape");
             Assert.False(CraftUI.I.IsOpen);
             Assert.False(PlayerInputController.I.IsInputBlocked);
             Assert.Empty(OvenUI.I.Recipes);
@@ -84,19 +70,19 @@ namespace Game.Tests
         public void StartingTakesTheIngredientsAndTheBellowsHeatUntilCoolingOrOverheatingCountsAsMistakes()
         {
             using var play = AtOven(iron: 2, coal: 1);
-            Keys(play, "e");
+            play.Keys("e");
             // The Enter that starts the smelt, held on, neither begins nor pumps it.
             play.Hold(1f, "enter");
             Assert.True(Oven.IsBusy);
-            Assert.Equal(1, Storage.I.GetAmount(Item("Iron")));
-            Assert.Equal(0, Storage.I.GetAmount(Item("Coal")));
+            Assert.Equal(1, Storage.I.GetAmount(Play.Item("Iron")));
+            Assert.Equal(0, Storage.I.GetAmount(Play.Item("Coal")));
             Assert.True(play.Printed("[text] SmeltingTitle: ПЛАВКА: Железный слиток"));
             Assert.True(play.Printed("[text] PumpButtonLabel: ЗАЖАТЬ МЕХИ  [Enter] / [E]"));
 
             // Nothing runs before the start press.
             play.Wait(1f);
             Assert.Equal(Settings.StartHeat, OvenUI.I.State.Heat);
-            Keys(play, "e");
+            play.Keys("e");
             Assert.True(play.Printed("[text] SmeltingStatus: ЗАЖМИТЕ КНОПКУ ДЛЯ РАЗОГРЕВА"));
 
             // Enter pumps as E does, as the pump button shows.
@@ -127,13 +113,13 @@ namespace Game.Tests
             Assert.True(play.Printed("[text] ResultRecord: РЕКОРД  100%"));
             Assert.True(play.Printed("[text] NewRecordLabel: НОВЫЙ РЕКОРД!"));
             Assert.True(play.Printed("[text] Label: Перегревы"));
-            Assert.Equal(0, Storage.I.GetAmount(Item("IronIngot")));
+            Assert.Equal(0, Storage.I.GetAmount(Play.Item("IronIngot")));
 
-            Keys(play, "enter");
+            play.Keys("enter");
             Assert.False(MinigameResultWindow.I.IsOpen);
             Assert.False(Oven.IsBusy);
             Assert.False(PlayerInputController.I.IsInputBlocked);
-            var ingot = Storage.I.Stacks.Single(stack => stack.item == Item("IronIngot"));
+            var ingot = Storage.I.Stacks.Single(stack => stack.item == Play.Item("IronIngot"));
             Assert.Equal(1, ingot.amount);
             Assert.Equal(1f, ingot.Quality.Score);
         }
@@ -143,7 +129,7 @@ namespace Game.Tests
         {
             using var play = AtOven(iron: 1, coal: 1);
             StartIronIngot(play);
-            while (Storage.I.TryAdd(Item("Sandstone"), 1)) { }
+            while (Storage.I.TryAdd(Play.Item("Sandstone"), 1)) { }
             SmeltCarefully(play);
             play.Wait(1f);
             Assert.True(play.Printed("[text] SmeltingStatus: В хранилище нет места для результата"));
@@ -151,18 +137,18 @@ namespace Game.Tests
             Assert.True(Oven.IsBusy);
             Assert.False(PlayerInputController.I.IsInputBlocked);
 
-            Storage.I.TryRemove(Item("Sandstone"), 3);
+            Storage.I.TryRemove(Play.Item("Sandstone"), 3);
             int mark = play.Mark();
-            Keys(play, "e");
+            play.Keys("e");
             Assert.True(OvenUI.I.IsSmelting);
             Assert.False(CraftUI.I.IsOpen);
             Assert.Contains(play.Since(mark), line => line.Contains("[text] SmeltingTitle: ПЛАВКА: Железный слиток"));
-            Keys(play, "e");
+            play.Keys("e");
             SmeltCarefully(play);
             play.Wait(1f);
-            Keys(play, "enter");
+            play.Keys("enter");
             Assert.False(Oven.IsBusy);
-            Assert.Equal(1, Storage.I.GetAmount(Item("IronIngot")));
+            Assert.Equal(1, Storage.I.GetAmount(Play.Item("IronIngot")));
         }
 
         [Fact]
@@ -249,13 +235,13 @@ namespace Game.Tests
             int closed = 0;
             foreach (float quality in new[] { 0.8f, 0.6f, 0.9f })
             {
-                MinigameResultWindow.I.Show(new MinigameResultData(ForgeMinigameType.Oven, Item("IronIngot"), quality, null), () => closed++);
+                MinigameResultWindow.I.Show(new MinigameResultData(ForgeMinigameType.Oven, Play.Item("IronIngot"), quality, null), () => closed++);
                 play.Wait(0.1f);
                 bool isNew = Play.Get<GameObject>(MinigameResultWindow.I, "newRecordBadge").activeSelf;
                 string record = Play.Get<TMPro.TMP_Text>(MinigameResultWindow.I, "recordText").text;
                 Assert.Equal(quality != 0.6f, isNew);
                 Assert.Equal(quality == 0.9f ? "РЕКОРД  90%" : "РЕКОРД  80%", record);
-                Keys(play, "escape");
+                play.Keys("escape");
             }
             Assert.Equal(3, closed);
             Assert.Equal(90, MinigameRecordStore.GetBestPercent(ForgeMinigameType.Oven));

@@ -49,15 +49,5 @@ namespace Game.Tests
             Assert.Contains(play.Since(mark), line => line.Contains("[scene] unloaded MainMenu"));
             Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
         }
-
-        [Fact]
-        public void BootingTheBootSceneItselfFallsBackToTheDefaultScene()
-        {
-            using var play = new Play("Bootstrap");
-            play.Wait(0.2f);
-
-            Assert.Equal(GameScene.None, Bootstrap.TargetScene);
-            Assert.Equal("MainMenu", SceneManager.GetActiveScene().name);
-        }
     }
 }

@@ -10,15 +10,13 @@ namespace Game.Tests
     {
         const float Frame = 1f / 60f;
 
-        static Item Item(string name) => Resources.Load<Item>("Items/" + name);
-
         /// <summary>The level with the player at the anvil, or at the grindstone or workbench built as the orders build them.</summary>
         static Play At(string building, params (string item, int amount)[] stored)
         {
             var play = new Play("LevelGame");
             play.Wait(0.5f);
             foreach (var (item, amount) in stored)
-                Storage.I.TryAdd(Item(item), amount);
+                Storage.I.TryAdd(Play.Item(item), amount);
             Vector3 position = Example.LevelGameScene.AnvilPosition;
             if (building != null)
             {
@@ -48,7 +46,7 @@ namespace Game.Tests
             Assert.True(MinigameResultWindow.I.IsOpen);
             play.Press("enter");
             play.Wait(0.2f);
-            var stack = Storage.I.Stacks.Single(s => s.item == Item(item));
+            var stack = Storage.I.Stacks.Single(s => s.item == Play.Item(item));
             Assert.Equal(1, stack.amount);
             Assert.Equal(quality, stack.Quality.Score, 3);
             Assert.False(PlayerInputController.I.IsInputBlocked);
@@ -59,11 +57,11 @@ namespace Game.Tests
         {
             using var play = At(null, ("IronIngot", 1));
             Begin(play);
-            Assert.Equal(0, Storage.I.GetAmount(Item("IronIngot")));
+            Assert.Equal(0, Storage.I.GetAmount(Play.Item("IronIngot")));
             Assert.True(Anvil.I.IsBusy);
             Assert.True(play.Printed("[text] ForgingTitle: КОВКА: Железная подкова"));
 
-            AnvilMinigameState state = AnvilUI.I.State;
+            var state = Play.Get<AnvilMinigameState>(AnvilUI.I, "state");
             play.Press("space");
             Assert.Equal(1, state.MissCount);
             Assert.True(play.Printed("[sound] AnvilFail"));
@@ -88,7 +86,7 @@ namespace Game.Tests
         {
             using var play = At("Grindstone", ("DullSword", 1));
             Begin(play);
-            GrindstoneMinigameState state = GrindstoneUI.I.State;
+            var state = Play.Get<GrindstoneMinigameState>(GrindstoneUI.I, "state");
             // Held at once, in red: one mistake; then held from the approach of each green zone on.
             play.Hold(0.3f, "space");
             Assert.Equal(1, state.RedMistakeCount);
@@ -105,7 +103,7 @@ namespace Game.Tests
             Assert.True(play.Printed("[text] SharpeningMistakes: ОШИБКИ  1"));
 
             TakeResult(play, "SharpenedSword", state.QualityScore);
-            Assert.Equal(0, Storage.I.GetAmount(Item("DullSword")));
+            Assert.Equal(0, Storage.I.GetAmount(Play.Item("DullSword")));
             Assert.Equal(1, UnityEngine.Object.FindFirstObjectByType<Grindstone>().LastMistakeCount);
         }
 
@@ -114,7 +112,7 @@ namespace Game.Tests
         {
             using var play = At("Workbench", ("AxeHead", 1), ("Wood", 1));
             Begin(play);
-            WorkbenchMinigameState state = WorkbenchUI.I.State;
+            var state = Play.Get<WorkbenchMinigameState>(WorkbenchUI.I, "state");
             play.Hold(0.5f, "rightArrow");
             Assert.False(state.IsInArea);
             Assert.True(play.Printed("[sound] WorkbenchTensionLoop"));
@@ -129,16 +127,13 @@ namespace Game.Tests
 
             TakeResult(play, "Axe", state.QualityScore);
             Assert.True(play.Printed("[text] ResultTitle: СБОРКА ЗАВЕРШЕНА"));
-            Assert.Equal(0, Storage.I.GetAmount(Item("AxeHead")) + Storage.I.GetAmount(Item("Wood")));
+            Assert.Equal(0, Storage.I.GetAmount(Play.Item("AxeHead")) + Storage.I.GetAmount(Play.Item("Wood")));
         }
 
-        [Theory]
-        [InlineData(null, "IronIngot")]
-        [InlineData("Grindstone", "DullSword")]
-        [InlineData("Workbench", "AxeHead")]
-        public void ARecipeWithoutItsIngredientsCannotStartAndCancelSpendsNothing(string building, string ingredient)
+        [Fact]
+        public void ARecipeWithoutItsIngredientsCannotStartAndCancelSpendsNothing()
         {
-            using var play = At(building);
+            using var play = At(null);
             // Nothing to start: the focus is on the close button, so confirming closes.
             foreach (string key in new[] { "e", "enter" })
             {
@@ -147,18 +142,23 @@ namespace Game.Tests
             }
             Assert.True(play.Printed("[text] StartButtonLabel: [Enter]  НЕДОСТУПНО"));
             Assert.False(CraftUI.I.IsOpen);
-            Assert.False(UnityEngine.Object.FindObjectsByType<ForgeStation>(FindObjectsSortMode.None).Any(s => s.IsBusy) || Anvil.I.IsBusy);
+            Assert.False(Anvil.I.IsBusy);
 
-            Storage.I.TryAdd(Item(ingredient), 1);
-            Storage.I.TryAdd(Item("Wood"), 1);
+            Storage.I.TryAdd(Play.Item("IronIngot"), 1);
+            Anvil.I.AddRecipe(Resources.Load<CraftRecipe>("Recipes/AxeHead"));
             play.Press("e");
             play.Wait(0.4f);
             Assert.True(play.Printed("[text] StartButtonLabel: [Enter]  НАЧАТЬ"));
+            // With the axe head the lumberjack adds, the switcher moves between the anvil's two recipes.
+            var shown = Play.Get<CraftRecipe>(CraftUI.I, "selectedRecipe");
+            play.Press("rightArrow");
+            play.Wait(0.4f);
+            Assert.NotEqual(shown, Play.Get<CraftRecipe>(CraftUI.I, "selectedRecipe"));
             play.Press("escape");
             play.Wait(0.4f);
             Assert.False(CraftUI.I.IsOpen);
             Assert.False(PlayerInputController.I.IsInputBlocked);
-            Assert.Equal(1, Storage.I.GetAmount(Item(ingredient)));
+            Assert.Equal(1, Storage.I.GetAmount(Play.Item("IronIngot")));
         }
 
         [Fact]

@@ -19,21 +19,12 @@ namespace Game.Tests
             return play;
         }
 
-        static void Talk(Play play, int lines)
-        {
-            for (int i = 0; i < lines; i++)
-            {
-                play.Wait(0.5f);
-                play.Press("enter");
-            }
-        }
-
         static T Find<T>() where T : Object => Object.FindFirstObjectByType<T>();
 
         static void TalkUntil(Play play, System.Func<bool> done)
         {
             for (int i = 0; i < 200 && !done(); i++)
-                Talk(play, 1);
+                play.Talk(1);
             Assert.True(done());
         }
 
@@ -49,7 +40,7 @@ namespace Game.Tests
             {
                 if (!PlayerInputController.I.IsInputBlocked)
                     CharacterMain.I.transform.position = new Vector3(-13.5f, 0.45f, 0f);
-                Talk(play, 1);
+                play.Talk(1);
             }
             Assert.True(OrderSystem.I.DebugCompleteOrder(OrderSystem.I.CurrentOrder));
         }
