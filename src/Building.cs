@@ -44,8 +44,8 @@ public class Building : SerializedScriptableObject
     public IReadOnlyList<Cost> ItemCosts => itemCosts;
 
     /// <summary>
-    /// x must be in [0, Size.x) and y in [0, Size.y); the array size only follows Size after
-    /// ResizeTiles runs.
+    /// x must be in [0, Size.x) and y in [0, Size.y); the array size follows Size through
+    /// ResizeTiles, which runs whenever the asset is validated.
     /// </summary>
     public TileBase GetTile(int x, int y)
     {
@@ -65,6 +65,11 @@ public class Building : SerializedScriptableObject
 
         result = combinationResult;
         return true;
+    }
+
+    void OnValidate()
+    {
+        ResizeTiles();
     }
 
     /// <summary>

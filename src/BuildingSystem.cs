@@ -7,6 +7,7 @@ using UnityEngine.Tilemaps;
 using Unity.Cinemachine;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 public class BuildingSystem : Singleton<BuildingSystem>
 {
@@ -99,7 +100,8 @@ public class BuildingSystem : Singleton<BuildingSystem>
 
     public bool HasPlacedBuilding(Building building)
     {
-        return GetPlacedBuildingInstance(building) != null;
+        // Tile-only buildings have no instance, so the registered cells are what is looked up.
+        return building != null && _occupied.Values.Any(placedBuilding => placedBuilding.Building == building);
     }
 
     public GameObject GetPlacedBuildingInstance(Building building)

@@ -66,12 +66,15 @@ public sealed class ConstructionUI : Singleton<ConstructionUI>
     {
         // Ensure a CanvasGroup exists for fading, adding one when none is assigned or present.
         if (windowGroup == null)
-            windowGroup = window.GetComponent<CanvasGroup>() ?? window.AddComponent<CanvasGroup>();
+        {
+            windowGroup = window.GetComponent<CanvasGroup>();
+            if (windowGroup == null) windowGroup = window.AddComponent<CanvasGroup>();
+        }
 
         if (detailsGroup == null)
         {
-            detailsGroup = detailTitle.transform.parent.GetComponent<CanvasGroup>()
-                ?? detailTitle.transform.parent.gameObject.AddComponent<CanvasGroup>();
+            detailsGroup = detailTitle.transform.parent.GetComponent<CanvasGroup>();
+            if (detailsGroup == null) detailsGroup = detailTitle.transform.parent.gameObject.AddComponent<CanvasGroup>();
         }
 
         itemTemplate.gameObject.SetActive(false);
@@ -313,7 +316,7 @@ public sealed class ConstructionUI : Singleton<ConstructionUI>
     {
         if (window == null || !window.activeSelf)
             return;
-        if (draftingTable == null || !draftingTable.isActiveAndEnabled)
+        if (!closing && (draftingTable == null || !draftingTable.isActiveAndEnabled))
         {
             Close();
             return;

@@ -118,8 +118,11 @@ public class CraftUI : Singleton<CraftUI>
         UIKeyboardNavigation.Close(this);
         RestoreInputState();
         ICraftUIClient client = activeClient;
+        CraftRecipe startedRecipe = pendingStartedRecipe;
         activeClient = null;
-        client?.OnCraftUIClosed();
+        pendingStartedRecipe = null;
+        if (startedRecipe != null) client?.OnCraftStarted(startedRecipe);
+        else client?.OnCraftUIClosed();
         base.OnDestroy();
     }
 

@@ -26,11 +26,11 @@ public class LumberjackOrder : AbstractCutscene
     public bool DebugPrepareCompletion(ActiveOrder order)
     {
         // Returns true when there is nothing for this cutscene to prepare: it is not playing, the
-        // order is another one or not regular, or a workbench already exists. Otherwise it reports
-        // whether a workbench could be ensured.
+        // order is another one or not the story one it started, or a workbench already exists.
+        // Otherwise it reports whether a workbench could be ensured.
         return !IsPlaying ||
                order.Order != lumberjackOrder ||
-               order.Type != OrderType.Regular ||
+               order.Type != OrderType.Story ||
                FindWorkbench() != null ||
                (BuildingSystem.I != null && BuildingSystem.I.DebugEnsureBuilding(buildingWorkbench));
     }

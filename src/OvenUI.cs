@@ -517,8 +517,8 @@ public sealed class OvenUI : Singleton<OvenUI>, ICraftUIClient
         }
         else
         {
-            // Если окна результатов нет, просто закрываем минигру
-            ResetSession();
+            // Если окна результатов нет, сразу завершаем плавку
+            FinalizeSmelting(qualityScore);
         }
     }
 

@@ -13,10 +13,10 @@ public static class RandomX
             return Random.Range(min, max);
 
         // With max equal to min + 1 and except inside the range, the range is empty, so this
-        // yields min, which is the excluded value.
+        // yields min, which is the excluded value, and it is not shifted past max.
         int result = Random.Range(min, max - 1);
 
-        if (result >= except)
+        if (result >= except && result < max - 1)
             result++;
 
         return result;

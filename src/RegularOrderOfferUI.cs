@@ -216,11 +216,11 @@ public sealed class RegularOrderOfferUI : Singleton<RegularOrderOfferUI>
                            bool canReject)
     {
         // Opening over a visible offer closes it first. A customer offer gets its dismiss
-        // callback, while a story offer is hidden silently and its task never completes.
+        // callback, while a story offer, which can't be refused, is accepted, so its story goes on.
         if (IsVisible)
         {
             if (_request != null) Dismiss();
-            else Hide();
+            else Accept();
         }
 
         _request = request;

@@ -188,10 +188,13 @@ public class SoundManager : Singleton<SoundManager>
         if (!TryGetClip(id, out AudioClip clip))
             return;
 
-        // Requesting the clip that is already playing does nothing, so it doesn't restart on scene
-        // reloads.
+        // Requesting the clip that is already playing doesn't restart it on scene reloads. It only
+        // fades back in over a pending fade-out, whose callback would stop or swap the clip.
         if (source.clip == clip && source.isPlaying)
+        {
+            FadeBackgroundSound(source, targetVolume: 1f, fadeDuration);
             return;
+        }
 
         // Kills any running fade first, so an earlier fade-out callback can't stop or swap the new
         // clip.

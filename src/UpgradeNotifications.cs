@@ -140,8 +140,8 @@ public sealed class UpgradeNotifications : MonoBehaviour
     public void ShowInventoryFullHint()
     {
         // The flag is never reset, so the full-bag hint appears at most once per component
-        // lifetime.
-        if (inventoryFullHintShown)
+        // lifetime. While disabled Show ignores the hint, so the flag stays unset.
+        if (inventoryFullHintShown || !isActiveAndEnabled)
             return;
 
         inventoryFullHintShown = true;

@@ -16,7 +16,7 @@ namespace GamePlay
 
         private void Awake()
         {
-            if (playerMiner is null)
+            if (playerMiner == null)
                 playerMiner = GetComponent<PlayerMiner>();
         }
 

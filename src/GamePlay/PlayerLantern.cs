@@ -43,7 +43,7 @@ namespace GamePlay
 
         private void Awake()
         {
-            if (playerLight is null)
+            if (playerLight == null)
                 playerLight = GetComponentInChildren<Light2D>(true);
 
             if (playerLight != null)

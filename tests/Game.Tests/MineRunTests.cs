@@ -36,6 +36,12 @@ namespace Game.Tests
         public void GoingDownPlaysTheMineAndBurnsTheLanternComingUpHidesItGoingDownRefills()
         {
             using var play = AtTheShaft();
+            // A dip below the entrance and back within the crossfade keeps the forge music.
+            play.Hold(0.75f, "s");
+            play.Hold(0.4f, "w");
+            play.Wait(1f);
+            Assert.Equal("MusicForge", Play.Get<AudioSource>(SoundManager.I, "musicSource").clip.name);
+            play.Press("enter");
             int mark = play.Mark();
             GoDown(play);
 
