@@ -8,17 +8,17 @@ using GamePlay.Interaction;
 
 public class Barrel : MonoBehaviour, IInteractable
 {
-    private bool trigger;
+    private bool rewarded;
 
-    public bool IsInteractable => !trigger;
+    public bool IsInteractable => !rewarded;
     public string InteractionPrompt => "Бочка";
 
     public bool Interact(GameObject interactor)
     {
         // The reward is granted only once; later interactions still report success but do nothing.
-        if (trigger) return true;
+        if (rewarded) return true;
 
-        trigger = true;
+        rewarded = true;
         ForgeManager.I.Money += 50;
         CharacterActions.I.GiveLantern();
         SoundManager.I.PlaySound(SoundID.Quest);

@@ -707,13 +707,12 @@ public class BuildingSystem : Singleton<BuildingSystem>
     private GameObject BuildPrefab(Vector3Int origin, Building building)
     {
         Vector3 position = GetBuildingPosition(origin, building);
-        GameObject instance = Instantiate(
+        return Instantiate(
             building.Prefab,
             position,
             Quaternion.identity,
             buildingsRoot
         );
-        return instance;
     }
 
     private GameObject BuildOverlayPrefab(Vector3Int origin, Building building)
@@ -741,7 +740,7 @@ public class BuildingSystem : Singleton<BuildingSystem>
         if (!building.HasPrefab)
             return building.Size;
 
-        Bounds bounds = GetPrefabBoundsCollider(building);
+        Bounds bounds = GetPrefabColliderBounds(building);
 
         return new Vector2Int(
             Mathf.Max(1, Mathf.CeilToInt(bounds.size.x / grid.cellSize.x)),
@@ -749,7 +748,7 @@ public class BuildingSystem : Singleton<BuildingSystem>
         );
     }
 
-    private Bounds GetPrefabBoundsCollider(Building building)
+    private Bounds GetPrefabColliderBounds(Building building)
     {
         BoxCollider2D collider = building.Prefab.GetComponentInChildren<BoxCollider2D>();
         if (collider == null)
@@ -778,17 +777,17 @@ public class BuildingSystem : Singleton<BuildingSystem>
         Vector3 max = localBounds.max;
 
         Transform prefabRoot = building.Prefab.transform;
-        Vector3 xMin = prefabRoot.InverseTransformPoint(renderer.transform.TransformPoint(new Vector3(min.x, min.y)));
-        Vector3 xMax = prefabRoot.InverseTransformPoint(renderer.transform.TransformPoint(new Vector3(max.x, min.y)));
-        Vector3 yMin = prefabRoot.InverseTransformPoint(renderer.transform.TransformPoint(new Vector3(min.x, max.y)));
-        Vector3 yMax = prefabRoot.InverseTransformPoint(renderer.transform.TransformPoint(new Vector3(max.x, max.y)));
+        Vector3 bottomLeft = prefabRoot.InverseTransformPoint(renderer.transform.TransformPoint(new Vector3(min.x, min.y)));
+        Vector3 bottomRight = prefabRoot.InverseTransformPoint(renderer.transform.TransformPoint(new Vector3(max.x, min.y)));
+        Vector3 topLeft = prefabRoot.InverseTransformPoint(renderer.transform.TransformPoint(new Vector3(min.x, max.y)));
+        Vector3 topRight = prefabRoot.InverseTransformPoint(renderer.transform.TransformPoint(new Vector3(max.x, max.y)));
 
-        Bounds worldBounds = new Bounds(xMin, Vector3.zero);
-        worldBounds.Encapsulate(xMax);
-        worldBounds.Encapsulate(yMin);
-        worldBounds.Encapsulate(yMax);
+        Bounds rootBounds = new Bounds(bottomLeft, Vector3.zero);
+        rootBounds.Encapsulate(bottomRight);
+        rootBounds.Encapsulate(topLeft);
+        rootBounds.Encapsulate(topRight);
 
-        return worldBounds;
+        return rootBounds;
     }
 
     /// <summary>

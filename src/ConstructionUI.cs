@@ -305,10 +305,10 @@ public sealed class ConstructionUI : Singleton<ConstructionUI>
         // same table once placement ends.
         DraftingTable source = draftingTable;
         GameObject interactor = currentInteractor;
-        Vector3 request = interactor != null ? interactor.transform.position : source.transform.position;
+        Vector3 startPosition = interactor != null ? interactor.transform.position : source.transform.position;
         // Tear down first, so input blocking is restored before placement begins.
         FinishClose();
-        BuildingSystem.I.BeginPlacement(building, request, () => Open(source, interactor));
+        BuildingSystem.I.BeginPlacement(building, startPosition, () => Open(source, interactor));
         return true;
     }
 

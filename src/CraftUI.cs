@@ -151,7 +151,7 @@ public class CraftUI : Singleton<CraftUI>
         SelectFirstRecipe();
         // Focus goes to the start button when the first recipe can be crafted, otherwise to the
         // close button.
-        UIKeyboardNavigation.Open(this, window, Close, GetFirstRecipeButton(), true);
+        UIKeyboardNavigation.Open(this, window, Close, GetInitialFocusButton(), true);
         // Only a closed window starts from the hidden pose; reopening while visible or mid-close
         // animates from the current alpha and scale.
         if (!wasOpen)
@@ -262,8 +262,8 @@ public class CraftUI : Singleton<CraftUI>
             {
                 // Only the cards between the two indices, plus one on each side, are shown during
                 // the slide, e.g. sliding 2 to 4 shows cards 1 to 5.
-                bool wasVisible = i >= Mathf.Min(fromIndex, recipeIndex) - 1 && i <= Mathf.Max(fromIndex, recipeIndex) + 1;
-                recipeViews[i].SetActive(wasVisible);
+                bool visible = i >= Mathf.Min(fromIndex, recipeIndex) - 1 && i <= Mathf.Max(fromIndex, recipeIndex) + 1;
+                recipeViews[i].SetActive(visible);
                 ((RectTransform)recipeViews[i].transform).anchoredPosition = recipeCenter + new Vector2((i - target) * recipeSpacing, 0f);
             }
             yield return null;
@@ -452,7 +452,7 @@ public class CraftUI : Singleton<CraftUI>
         else client?.OnCraftUIClosed();
     }
 
-    private Button GetFirstRecipeButton()
+    private Button GetInitialFocusButton()
     {
         return startButton.interactable ? startButton : closeButton;
     }

@@ -128,13 +128,13 @@ public sealed class MineRescueUI : MonoBehaviour
                 await UIFade.I.FadeToBlack(fadeDuration);
             }
 
-            bool rescueReady = SingletonMono<GameModeController>.I != null &&
+            bool rescued = SingletonMono<GameModeController>.I != null &&
                                SingletonMono<GameModeController>.I.RescueFromMine(rescuePoint);
 
             // The character is turned right even when the rescue fails.
             CharacterActions.I.TurnRight();
 
-            if (rescueReady)
+            if (rescued)
             {
                 if (UIFade.I != null)
                 {

@@ -191,8 +191,8 @@ public class OrderHUD : MonoBehaviour
             var amount = _requirements[i].Text("Amount");
             label.richText = true;
 
-            string title = requirement.Title ?? "";
-            label.text = (i == headingIndex) ? $"<b>{title}</b>" : title;
+            string rowTitle = requirement.Title ?? "";
+            label.text = (i == headingIndex) ? $"<b>{rowTitle}</b>" : rowTitle;
             amount.text = (i == headingIndex) ? string.Empty : $"{requirement.Progress}/{requirement.Required}";
             _requirements[i].Get("Completed").SetActive(false); 
             var animation = requirementAnimations[i];

@@ -67,7 +67,7 @@ public class OrderSystem : Core.Infrastructure.Foundation.Singleton<OrderSystem>
             return;
         }
 
-        bool changed = CurrentOrder.RecordCraftQuality(recipe, qualityScore);
+        bool qualityChanged = CurrentOrder.RecordCraftQuality(recipe, qualityScore);
         bool progressChanged = false;
 
         bool objectivesChanged = CurrentOrder.RefreshObjectives(GetOwnedAmount, recipe);
@@ -79,7 +79,7 @@ public class OrderSystem : Core.Infrastructure.Foundation.Singleton<OrderSystem>
 
         // RefreshProgress already raised Changed when it returned true, so this keeps it to one
         // event.
-        if ((changed || objectivesChanged) && !progressChanged)
+        if ((qualityChanged || objectivesChanged) && !progressChanged)
         {
             Changed?.Invoke();
         }

@@ -62,8 +62,8 @@ public sealed class PickupSparkle : MonoBehaviour
 
         // Normalised progress from 0 to 1. For example, 0.225 s into a 0.45 s sparkle gives 0.5,
         // the peak.
-        float elapsedTime = (Time.time - _sparkleStartedAt) / sparkleDuration;
-        if (elapsedTime >= 1f)
+        float progress = (Time.time - _sparkleStartedAt) / sparkleDuration;
+        if (progress >= 1f)
         {
             _sparkleRenderer.enabled = false;
             _sparkleStartedAt = -1f;
@@ -73,7 +73,7 @@ public sealed class PickupSparkle : MonoBehaviour
 
         // Rises from 0 to 1 and back to 0 over the sparkle. Scale follows it from 35% up to 100%
         // of maximumSize.
-        float brightness = Mathf.Sin(elapsedTime * Mathf.PI);
+        float brightness = Mathf.Sin(progress * Mathf.PI);
         _sparkleRenderer.color = new Color(sparkleColor.r, sparkleColor.g, sparkleColor.b, sparkleColor.a * brightness);
         _sparkleRenderer.transform.localScale = Vector3.one * GetScale(Mathf.Lerp(0.35f, 1f, brightness));
         _sparkleRenderer.transform.Rotate(0f, 0f, rotationSpeed * Time.deltaTime, Space.Self);

@@ -44,17 +44,17 @@ public class PlayerInteractor : MonoBehaviour
         Physics2D.OverlapBox(transform.position, reach, 0f, filter, hits);
 
         IInteractable best = null;
-        float bestDistance = float.MaxValue;
+        float bestSqrDistance = float.MaxValue;
         foreach (Collider2D hit in hits)
         {
             IInteractable candidate = hit.GetComponentInParent<IInteractable>();
             if (candidate == null || !candidate.IsInteractable || hit.transform.IsChildOf(transform))
                 continue;
 
-            float distance = ((Vector2)(hit.bounds.center - transform.position)).sqrMagnitude;
-            if (distance < bestDistance)
+            float sqrDistance = ((Vector2)(hit.bounds.center - transform.position)).sqrMagnitude;
+            if (sqrDistance < bestSqrDistance)
             {
-                bestDistance = distance;
+                bestSqrDistance = sqrDistance;
                 best = candidate;
             }
         }

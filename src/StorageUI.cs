@@ -391,12 +391,12 @@ public sealed class StorageUI : Singleton<StorageUI> {
         for (int i = 0; i < slots.Count; i++) {
             var slot = slots[i];
             slot.gameObject.SetActive(i < slotCount);
-            bool has = i < entries.Count;
+            bool hasEntry = i < entries.Count;
             var icon = slot.Image("Icon");
-            icon.enabled = has && entries[i].item.Icon != null;
-            if (has) icon.sprite = entries[i].item.Icon;
-            slot.Text("Amount").text = has ? entries[i].amount.ToString() : "";
-            slot.Button("Button").interactable = has;
+            icon.enabled = hasEntry && entries[i].item.Icon != null;
+            if (hasEntry) icon.sprite = entries[i].item.Icon;
+            slot.Text("Amount").text = hasEntry ? entries[i].amount.ToString() : "";
+            slot.Button("Button").interactable = hasEntry;
         }
         RefreshTabViews();
         int restored = selected != null ? entries.FindIndex(value => value.item == selected) : -1;
@@ -461,12 +461,12 @@ public sealed class StorageUI : Singleton<StorageUI> {
         detailsAnimating = false;
     }
     private void RenderDetails(int index) {
-        bool has = index >= 0 && index < entries.Count;
-        detailIcon.enabled = has && entries[index].item.Icon != null;
-        detailTitle.text = has ? entries[index].item.Title : "";
+        bool hasEntry = index >= 0 && index < entries.Count;
+        detailIcon.enabled = hasEntry && entries[index].item.Icon != null;
+        detailTitle.text = hasEntry ? entries[index].item.Title : "";
         detailStats.text = "";
-        detailDescription.text = has ? entries[index].item.Description : "";
-        if (!has) return;
+        detailDescription.text = hasEntry ? entries[index].item.Description : "";
+        if (!hasEntry) return;
         Entry entry = entries[index];
         detailIcon.sprite = entry.item.Icon;
         // Without quality data a dash is shown instead of a grade.

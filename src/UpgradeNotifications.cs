@@ -190,12 +190,12 @@ public sealed class UpgradeNotifications : MonoBehaviour
         // are set from code and bypass the inspector Min attributes.
         float appear = Mathf.Max(0.01f, showDuration);
         float disappear = Mathf.Max(0.01f, hideDuration);
-        float remain = appear + Mathf.Max(0f, visibleDuration);
-        // Phase rises from 0 to 1 during the show time, stays at 1 until remain, then falls to 0
+        float hideStart = appear + Mathf.Max(0f, visibleDuration);
+        // Phase rises from 0 to 1 during the show time, stays at 1 until hideStart, then falls to 0
         // over the hide time. With the defaults: 0.3 s in, 2.5 s held, gone at 3.05 s.
         float phase = elapsed < appear
             ? Mathf.Clamp01(elapsed / appear)
-            : 1f - Mathf.Clamp01((elapsed - remain) / disappear);
+            : 1f - Mathf.Clamp01((elapsed - hideStart) / disappear);
         float eased = Mathf.SmoothStep(0f, 1f, phase);
 
         panel.alpha = eased;
@@ -203,7 +203,7 @@ public sealed class UpgradeNotifications : MonoBehaviour
         // and shrinks back as it fades out.
         panel.transform.localScale = baseScale * Mathf.Lerp(0.94f, 1f, eased);
 
-        if (elapsed < remain + disappear)
+        if (elapsed < hideStart + disappear)
             return;
 
         panel.gameObject.SetActive(false);

@@ -424,7 +424,7 @@ namespace HeartOfTheForge.Mine
         /// <summary>
         /// Chains edge segments into point lists. Open chains, which start at a point no segment
         /// ends at, are traced first so they are not cut in the middle. The second pass then picks
-        /// up the closed loops. Nothing in the shown code calls this method.
+        /// up the closed loops.
         /// </summary>
         private static List<List<Vector2Int>> BuildContours(
             List<BoundarySegment> segments)
@@ -686,16 +686,16 @@ namespace HeartOfTheForge.Mine
 
             // Plain tiles fill the whole cell. Min and max are taken because a flipped cell layout
             // can give corners in either order.
-            Vector3 worldMin = tilemap.CellToLocalInterpolated(
+            Vector3 cellCorner = tilemap.CellToLocalInterpolated(
                 new Vector3(cell.x, cell.y, cell.z));
-            Vector3 worldMax = tilemap.CellToLocalInterpolated(
+            Vector3 oppositeCellCorner = tilemap.CellToLocalInterpolated(
                 new Vector3(cell.x + 1, cell.y + 1, cell.z));
 
             return TryCreateCollisionRect(
-                Mathf.Min(worldMin.x, worldMax.x),
-                Mathf.Min(worldMin.y, worldMax.y),
-                Mathf.Max(worldMin.x, worldMax.x),
-                Mathf.Max(worldMin.y, worldMax.y),
+                Mathf.Min(cellCorner.x, oppositeCellCorner.x),
+                Mathf.Min(cellCorner.y, oppositeCellCorner.y),
+                Mathf.Max(cellCorner.x, oppositeCellCorner.x),
+                Mathf.Max(cellCorner.y, oppositeCellCorner.y),
                 out collisionRect);
         }
 
