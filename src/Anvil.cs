@@ -176,6 +176,6 @@ public class Anvil : Singleton<Anvil>, IInteractable
     internal static void RestoreIngredients(Dictionary<Item, List<ItemQualityData>> ingredients)
     {
         foreach (KeyValuePair<Item, List<ItemQualityData>> ingredient in ingredients)
-            Storage.I.TryAdd(ingredient.Key, (IReadOnlyList<ItemQualityData>)ingredient.Value);
+            Storage.I.TryAdd(ingredient.Key, ingredient.Value);
     }
 }

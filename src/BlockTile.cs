@@ -22,8 +22,6 @@ public sealed class BlockTile : Tile, IDiggableTile
     /// </summary>
     [SerializeField, Min(0)] private int _resourceAmount;
 
-    private IDiggableTile _diggableTileImplementation;
-
     public bool IsDiggable => _isDiggable;
     public int HitsToBreak => _hitsToBreak;
     public ItemPickup ItemPickup => _pickupPrefab;

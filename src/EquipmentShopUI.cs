@@ -379,11 +379,10 @@ public sealed class EquipmentShopUI : Singleton<EquipmentShopUI>
     {
         foreach (EquipmentShopItemView view in views)
         {
-            Component component = view;
             // Deactivated first because Destroy takes effect at the end of the frame, and the old
             // cards should not stay visible or laid out in the grid until then.
-            component.gameObject.SetActive(false);
-            Destroy(component.gameObject);
+            view.gameObject.SetActive(false);
+            Destroy(view.gameObject);
         }
         views.Clear();
         foreach (GameObject slot in placeholderSlots)

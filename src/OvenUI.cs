@@ -363,19 +363,13 @@ public sealed class OvenUI : Singleton<OvenUI>, ICraftUIClient
         statusText.color = TextColor;
         PlayPumpFeedback();
 
-        // Zero is cast to ForgeMinigameType for the result window; the value carries through as
-        // is.
-        int minigameType = 0;
-        Item item = resultItem;
-        float quality = state.QualityScore;
-
         List<MinigameResultStat> stats = new List<MinigameResultStat>();
         stats.Add(new MinigameResultStat("Всего сбоев", state.MistakeCount.ToString()));
         stats.Add(new MinigameResultStat("Перегревы", state.OverheatCount.ToString()));
         stats.Add(new MinigameResultStat("Воздух закончился", state.ExhaustionCount.ToString()));
         stats.Add(new MinigameResultStat("Затухания", state.ExtinguishCount.ToString()));
 
-        MinigameResultData resultData = new MinigameResultData((ForgeMinigameType)minigameType, item, quality, stats);
+        MinigameResultData resultData = new MinigameResultData(ForgeMinigameType.Oven, resultItem, state.QualityScore, stats);
         // Quality is passed separately so FinalizeSmelting receives it even though state is
         // cleared later by ResetSession.
         StartCoroutine(ShowResultsAfterCompletion(resultData, state.QualityScore));

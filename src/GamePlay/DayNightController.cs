@@ -165,11 +165,10 @@ namespace GamePlay
                 return;
             }
 
-            var normalizedTime = hour / 24f;
-            surfaceLight.color = surfaceColor.Evaluate(normalizedTime);
-            surfaceLight.intensity = surfaceIntensity.Evaluate(normalizedTime);
+            surfaceLight.color = surfaceColor.Evaluate(NormalizedTime);
+            surfaceLight.intensity = surfaceIntensity.Evaluate(NormalizedTime);
 
-            var nightFactor = nightLightsIntensity.Evaluate(normalizedTime);
+            var nightFactor = nightLightsIntensity.Evaluate(NormalizedTime);
             foreach (var nightLight in nightLights)
             {
                 if (nightLight != null)

@@ -43,7 +43,7 @@ namespace GamePlay
                 return null;
 
             direction.Normalize();
-            Vector2 origin = attackOrigin != null ? (Vector2)attackOrigin.position : (Vector2)transform.position;
+            Vector2 origin = attackOrigin != null ? attackOrigin.position : transform.position;
             float distance = playerMiner != null ? playerMiner.MiningDistance : 1f;
             // The attack point sits one mining distance ahead. With origin (0,0), direction (1,0)
             // and distance 1, a circle of attackRadius is checked at (1,0).

@@ -161,8 +161,7 @@ namespace GamePlay
 
         private void ApplyState()
         {
-            bool inMine = IsInMine();
-            bool lightVisible = hasLantern && inMine;
+            bool lightVisible = hasLantern && IsInMine();
 
             if (playerLight != null)
             {
