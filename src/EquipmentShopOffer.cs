@@ -47,11 +47,11 @@ public sealed class EquipmentShopOffer
         switch (kind)
         {
             case EquipmentShopKind.Pickaxe:
-                return miner != null && targetValue <= 4;
+                return miner != null && targetValue <= PlayerMiner.MaxPickaxeLevel;
             case EquipmentShopKind.Lantern:
-                return lantern != null && targetValue <= 3;
+                return lantern != null && targetValue <= PlayerLantern.MaxLanternLevel;
             case EquipmentShopKind.Backpack:
-                return Inventory.I != null && targetValue <= 9;
+                return Inventory.I != null && targetValue <= Inventory.MaxInventoryCapacity;
             default:
                 return false;
         }

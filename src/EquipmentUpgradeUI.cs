@@ -328,8 +328,8 @@ public sealed class EquipmentUpgradeUI : Singleton<EquipmentUpgradeUI>
     {
         switch (kind)
         {
-            case EquipmentShopKind.Pickaxe: return 4;
-            case EquipmentShopKind.Lantern: return 3;
+            case EquipmentShopKind.Pickaxe: return PlayerMiner.MaxPickaxeLevel;
+            case EquipmentShopKind.Lantern: return PlayerLantern.MaxLanternLevel;
             case EquipmentShopKind.Backpack: return 8;
             default: return 0;
         }
@@ -410,12 +410,12 @@ public sealed class EquipmentUpgradeUI : Singleton<EquipmentUpgradeUI>
         // Frame-rate independent easing on unscaled time, so it also animates while the game is
         // paused. With a 0.2 s duration, each 1/60 s frame covers about 39% of the remaining
         // distance.
-        float scale = animationDuration <= 0f
+        float transition = animationDuration <= 0f
             ? 1f
             : 1f - Mathf.Exp(-Time.unscaledDeltaTime * 6f / animationDuration);
-        windowGroup.alpha = Mathf.Lerp(windowGroup.alpha, closing ? 0f : 1f, scale);
+        windowGroup.alpha = Mathf.Lerp(windowGroup.alpha, closing ? 0f : 1f, transition);
         layout.localScale = Vector3.Lerp(layout.localScale,
-            Vector3.one * layoutScale * (closing ? 0.96f : 1f), scale);
+            Vector3.one * layoutScale * (closing ? 0.96f : 1f), transition);
         if (closing)
         {
             // Finish only once the fade is nearly invisible; Close itself only sets the flag.

@@ -40,7 +40,7 @@ public class LumberjackOrder : AbstractCutscene
         PlayerInputController.I.SetBlockInput(true);
         CharacterActions.I.Stop();
 
-        await DialogueService.I.Say(Actor.Lumberjack, "Добрый день. Мне нужен <color=#F2C94C>топор</color>.");
+        await DialogueService.I.Say(Actor.Lumberjack, $"Добрый день. Мне нужен <color={HighlightColor}>топор</color>.");
         await DialogueService.I.Say(Actor.Lumberjack, "Рабочий, надёжный. Чтобы долго не тупился.");
         await DialogueService.I.Say(Actor.Oakling, "Железный топор подойдёт?");
         await DialogueService.I.Say(Actor.Lumberjack, "Да.");
@@ -56,7 +56,7 @@ public class LumberjackOrder : AbstractCutscene
         await DialogueService.I.Say(Actor.Lumberjack, "А? Какое дерево? Странный ты малый.");
         await DialogueService.I.Say(Actor.Lumberjack, "Не забудь хорошую сталь для моего топора.");
 
-        await DialogueService.I.Say(Actor.Oakling, "<color=#F2C94C>Железный топор</color>. Хорошая сталь, удобная рукоять.");
+        await DialogueService.I.Say(Actor.Oakling, $"<color={HighlightColor}>Железный топор</color>. Хорошая сталь, удобная рукоять.");
         await DialogueService.I.Say(Actor.Oakling, "Я пойду делать?");
         await DialogueService.I.Say(Actor.Lumberjack, "Да-да... Топор...");
         await DialogueService.I.Say(Actor.Lumberjack, "...А молния в него когда-нибудь попадала?");
@@ -146,7 +146,7 @@ public class LumberjackOrder : AbstractCutscene
 
             CompleteWorkbenchChecklist();
             await Shout(
-                "Другое дело! <color=#F2C94C>Верстак</color> готов — осталось раздобыть железо, уголь и дерево.",
+                $"Другое дело! <color={HighlightColor}>Верстак</color> готов — осталось раздобыть железо, уголь и дерево.",
                 oaklingLine: "Какие-нибудь мудрые советы?",
                 followUpLine: "Следи за карманами — ты не сможешь вынести всё необходимое разом.");
         }

@@ -344,11 +344,11 @@ namespace GamePlay
                 : bounds.min.x - sampleDistance;
             // Checks the middle and near both ends of the side, inset by at most 0.1 or a quarter
             // of the height.
-            var height = Mathf.Min(0.1f, bounds.extents.y * 0.5f);
+            var inset = Mathf.Min(0.1f, bounds.extents.y * 0.5f);
 
             return IsLadderTile(new Vector2(sampleX, bounds.center.y)) ||
-                   IsLadderTile(new Vector2(sampleX, bounds.min.y + height)) ||
-                   IsLadderTile(new Vector2(sampleX, bounds.max.y - height));
+                   IsLadderTile(new Vector2(sampleX, bounds.min.y + inset)) ||
+                   IsLadderTile(new Vector2(sampleX, bounds.max.y - inset));
         }
 
         private void UpdateLadderTopSupport(bool canStart)
@@ -661,7 +661,7 @@ namespace GamePlay
             // Shrinks the box by the check distance at top and bottom (at least 0.02 each), so
             // platforms just touching the head or feet don't count as passing through.
             var checkHeight = Mathf.Max(bounds.size.y - verticalCheckBias * 2f, 0.01f);
-            var checkSize = new Vector2(bounds.size.x * ForgeClimbSpeedMultiplier, checkHeight);
+            var checkSize = new Vector2(bounds.size.x * 0.8f, checkHeight);
 
             return Physics2D.OverlapBox(
                 bounds.center,
@@ -743,14 +743,14 @@ namespace GamePlay
         private bool IsOnLadder()
         {
             var bounds = bodyCollider.bounds;
-            var feetPosition = bounds.center;
+            var centerPosition = bounds.center;
 
             var lowerPosition = new Vector2(
                 bounds.center.x,
                 bounds.min.y + 0.05f
             );
 
-            return HasLadder(feetPosition) || HasLadder(lowerPosition);
+            return HasLadder(centerPosition) || HasLadder(lowerPosition);
         }
 
         private bool IsLadderAbove()
@@ -779,7 +779,7 @@ namespace GamePlay
         {
             var bounds = bodyCollider.bounds;
             var boxCenter = new Vector2(bounds.center.x, bounds.max.y);
-            var boxSize = new Vector2(bounds.size.x * ForgeClimbSpeedMultiplier, 0.05f);
+            var boxSize = new Vector2(bounds.size.x * 0.8f, 0.05f);
 
             return Physics2D.BoxCast(
                 boxCenter,
@@ -795,7 +795,7 @@ namespace GamePlay
         {
             var bounds = bodyCollider.bounds;
             var boxCenter = new Vector2(bounds.center.x, bounds.min.y);
-            var boxSize = new Vector2(bounds.size.x * ForgeClimbSpeedMultiplier, 0.05f);
+            var boxSize = new Vector2(bounds.size.x * 0.8f, 0.05f);
 
             return Physics2D.BoxCast(
                 boxCenter,
