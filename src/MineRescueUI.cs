@@ -129,7 +129,7 @@ public sealed class MineRescueUI : MonoBehaviour
             }
 
             bool rescued = SingletonMono<GameModeController>.I != null &&
-                               SingletonMono<GameModeController>.I.RescueFromMine(rescuePoint);
+                           SingletonMono<GameModeController>.I.RescueFromMine(rescuePoint);
 
             // The character is turned right even when the rescue fails.
             CharacterActions.I.TurnRight();
